@@ -1,0 +1,318 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using GUI.Controls;
+using GUI.Ioc;
+using GUI.Ioc.TinyIOC;
+using PCLExt.FileStorage;
+using TinyIoC;
+using Xamarin.Forms;
+
+namespace TextEditor
+{
+    public class Instance
+    {
+        public TinyIoCContainer Container { get; private set; }
+        TaskCompletionSource<string> EditorCompletionSource;
+        TaskCompletionSource<string> PrinterCompletionSource;
+        private string baseUrl;
+ 
+
+        public static Instance Current
+        {
+            get
+            {
+                return _instance.Value;
+            }
+        }
+
+
+        private Instance()
+        {
+        }
+
+        public string EditorPage
+        {
+            get
+            {
+                return EditorCompletionSource.Task.Result;
+            }
+        }
+
+        public ICommand EditorInitializedCommand
+        {
+            get
+            {
+                return _editorInitialized;
+            }
+            set
+            {
+                _editorInitialized = value;
+                if (EditorPage != null)
+                {
+                    _editorInitialized.Execute(EditorPage);
+                }
+            }
+
+        }
+
+        private ICommand _editorInitialized;
+
+        public string PrinterPage
+        {
+            get
+            {
+                return PrinterCompletionSource.Task.Result;
+            }
+        }
+
+        public event EventHandler InitializedEvent;  
+
+        public void Setup()
+        {
+            Container = new TinyIoCContainer();
+            if (!Resolver.IsSet)
+            {
+                Resolver.SetResolver(new TinyResolver(Container));
+            }
+            InitAsync();
+        }
+
+        public void InitAsync() {
+            InitEditorAsync();
+            InitPrintPageAsync();
+        }
+
+
+        void InitPrintPageAsync()
+        {
+            PrinterCompletionSource = new TaskCompletionSource<string>();
+
+            Task.Run(() =>
+            {
+                var assembly = GetType().GetTypeInfo().Assembly;
+                 var stream1 = assembly.GetManifestResourceStream("TextEditor.Assets.printheader.html");
+                 var html1 = "";
+                 using (var reader = new StreamReader(stream1))
+                 {
+                     html1 = reader.ReadToEnd();
+                 }
+
+                 var stream5 = assembly.GetManifestResourceStream("TextEditor.Assets.printbody.html");
+                 var html5 = "";
+                 using (var reader = new StreamReader(stream5))
+                 {
+                     html5 = reader.ReadToEnd();
+                 }
+
+                 var html = new StringBuilder();
+                 html.AppendLine(html1);
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.jquery-3.3.1.min.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.jspdf.debug.js"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.fontawesome-webfonts.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.font-awesome4.min.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.font-awesome5.min.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.contextMenu.css"));
+
+
+                 using (var archive = new ZipArchive(assembly.GetManifestResourceStream("TextEditor.Assets.codemirror.zip")))
+                 {
+                     AddStyles(html, archive);
+                 }
+                 html.Append(html5);
+
+                 PrinterCompletionSource.SetResult(html.ToString());
+             });
+         }
+
+         public void InitEditorAsync()
+         {
+             EditorCompletionSource = new TaskCompletionSource<string>();
+             Task.Run(() =>
+             {
+                 
+                 var assembly = GetType().GetTypeInfo().Assembly;
+                 var stream1 = assembly.GetManifestResourceStream("TextEditor.Assets.header.html");
+                 var html1 = "";
+                 using (var reader = new StreamReader(stream1)) {
+                     html1 = reader.ReadToEnd();
+                 }
+
+                 var stream5 = assembly.GetManifestResourceStream("TextEditor.Assets.body.html");
+                 var html5 = "";
+                 using (var reader = new StreamReader(stream5))
+                 {
+                     html5 = reader.ReadToEnd();
+                 }
+                 
+                 var html = new StringBuilder();
+                 html.AppendLine(html1);
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.jquery-3.3.1.min.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.ember.min.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.xamarin-interop.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.base64js.min.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.text-encoder-lite.min.js"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.fontawesome-webfonts.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.font-awesome4.min.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.font-awesome5.min.css"));
+                 html.AppendLine(GetStyleAsset("TextEditor.Assets.contextMenu.css"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.contextMenu.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.spellchecker.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.codeMirrorMenu.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.cmDelegate.js"));
+                 html.AppendLine(GetScriptAsset("TextEditor.Assets.mode_test.js"));
+
+                 using (var archive = new ZipArchive(assembly.GetManifestResourceStream("TextEditor.Assets.codemirror.zip")))
+                 {
+                     AddCodeMirror(html, archive);
+                     AddAddOns(html, archive);
+                     AddModes(html, archive);
+                     AddStyles(html, archive);
+                 }
+
+
+                 html.Append(html5);
+
+                 EditorCompletionSource.SetResult(html.ToString());
+                 OnInitialized();
+            });
+        }
+
+        string GetScriptAsset(string script)
+        { 
+            var assembly = GetType().GetTypeInfo().Assembly;
+            var stream = assembly.GetManifestResourceStream(script);
+            return MakeSriptTag(stream);
+        }
+
+        string GetStyleAsset(string script)
+        {
+            var assembly = GetType().GetTypeInfo().Assembly;
+            var stream = assembly.GetManifestResourceStream(script);
+            return MakeStyleTag(stream);
+        }
+
+        // CData is needed to deal with text containing unclosed quotes
+          string MakeCData(string str) {
+            
+            // deal with closing script tag
+            str = str.Replace("</script>", "<\\/script>");
+            str = "\n//<![CDATA[\n"+str.Replace("]]>", "]]]]><![CDATA[>")+ "\n//]]>\n";
+            return str;
+        }
+       
+        void AddStyles(StringBuilder stringBuilder, ZipArchive zipArchive)
+        {
+            foreach (var entry in zipArchive.Entries)
+            {
+                if (entry.Length == 0) continue;
+                if (entry.Name.EndsWith(".css"))
+                {
+                    var stream = entry.Open();
+                    stringBuilder.AppendLine(MakeStyleTag(stream));
+                    
+                }
+
+            }
+        }
+
+        public string GetBaseUrl()
+        {
+            string baseUrl = "";
+            if (this.baseUrl != null)
+            {
+                baseUrl = this.baseUrl.Replace(PortablePath.DirectorySeparatorChar, '/');
+            }
+            return baseUrl;
+        }
+
+        private string MakeStyleTag(Stream dataStream)
+        {
+            var code = new StreamReader(dataStream).ReadToEnd();
+            return ($@"<style>{code}</style>");
+        }
+
+        private string MakeSriptTag(Stream dataStream)
+        {
+            var code = new StreamReader(dataStream).ReadToEnd();
+            code = MakeCData(code);
+            return ($@"<script type=""text/javascript"" charset =""utf-8"">{code}</script>");
+        }
+
+        void AddCodeMirror(StringBuilder stringBuilder, ZipArchive zipArchive)
+        {
+            foreach (var entry in zipArchive.Entries)
+            {
+                if (entry.Name.Equals("codemirror.js"))
+                {
+                    var stream = entry.Open();
+                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                    break;
+                }
+                
+            }
+        }
+
+        void AddTests(StringBuilder stringBuilder, ZipArchive zipArchive)
+        {
+            foreach (var entry in zipArchive.Entries)
+            {
+                if (entry.Length == 0) continue;
+                var name = entry.FullName;
+                if (name.StartsWith("test/") && entry.Name.EndsWith(".js"))
+                {
+                    var stream = entry.Open();
+                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                }
+            }
+        }
+        void AddModes(StringBuilder stringBuilder, ZipArchive zipArchive)
+        {
+            foreach (var entry in zipArchive.Entries)
+            {
+                if (entry.Length == 0) continue;
+                var name = entry.FullName;
+                if (name.StartsWith("mode/") && entry.Name.EndsWith(".js"))
+                {
+                    var stream = entry.Open();
+                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                }
+            }
+        }
+        void AddAddOns(StringBuilder stringBuilder, ZipArchive zipArchive)
+        {
+            foreach (var entry in zipArchive.Entries)
+            {
+                if (entry.Length == 0) continue;
+                var name = entry.FullName;
+                if (name.StartsWith("addon/") && !name.Contains("runmode.node.js") && entry.Name.EndsWith(".js"))
+                {
+                    var stream = entry.Open();
+                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                }
+
+            }
+        }
+       
+        protected virtual void OnInitialized()
+        {
+            if (InitializedEvent != null)
+            {
+                InitializedEvent(this, EventArgs.Empty);
+            }
+
+            if (_editorInitialized != null)
+            {
+                _editorInitialized.Execute(EditorPage);
+            }
+        }
+        static Lazy<Instance> _instance = new Lazy<Instance>(() =>
+        {
+            return new Instance();
+        }, System.Threading.LazyThreadSafetyMode.PublicationOnly);
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Smart.Json;
+
+namespace TextEditor
+{
+    [JsonObject()]
+    public class JsonParagraph
+    {
+        [JsonProperty("line", Required = Required.Always)]
+        public int LineNumber { get; set; }
+        [JsonProperty("errors")]
+        public int Errors { get; set; }
+        [JsonProperty("positions")]
+        public IList<int[]> Positions { get; set; }
+    }
+}

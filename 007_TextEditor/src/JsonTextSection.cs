@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using Smart.Json;
+
+namespace TextEditor
+{
+    public class JsonTextSection
+    {
+        [JsonProperty("from", Required = Required.Always)]
+        public int From { get; set; }
+
+        [JsonProperty("to")]
+        public int To { get; set; }
+        [JsonProperty("lines")]
+        public IList<string> TextLines { get; set; }
+    }
+}
