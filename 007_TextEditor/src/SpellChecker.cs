@@ -37,17 +37,17 @@ namespace TextEditor
 			ChangeLanguage ("en");
 		}
 
-		public void ChangeLanguage (string newLanguage)
+		public async void ChangeLanguage (string newLanguage)
 		{	
 			// Asking for the current language again reloads neither the dictionary nor the ignore
-			// list.
+			// list, which is read once the dictionary is loaded.
 			if (IsoCode != newLanguage) {
-				InitDictionaryAsync (newLanguage);
+				await InitDictionaryAsync (newLanguage);
 				LoadIgnoreList (newLanguage);
 			}
 		}
 
-		private async void InitDictionaryAsync (string isoCode)
+		private async Task InitDictionaryAsync (string isoCode)
 		{
 			try {
 				// This runs before the first await, so IsoCode already holds the new code when

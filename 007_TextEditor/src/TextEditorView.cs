@@ -11,7 +11,6 @@ using System.Windows.Input;
 using GUI.Enumerations;
 using System.Collections.Generic;
 using Smart.Json.Serialization;
-using XEmbeddedWebsiteLibrary;
 using WeCantSpell.Hunspell;
 
 namespace TextEditor {
@@ -185,6 +184,9 @@ namespace TextEditor {
 		public void Find() {
 			OnFindInvoked(null);
 		}
+		public void Replace() {
+			CallDelegate("replace");
+		}
 		public void Print() {
 			OnPrintInvoked(null);
 		}
@@ -328,7 +330,7 @@ namespace TextEditor {
 			CallDelegate("replaceRange", replacement, startline, startColumn, endline, endColumn);
 		}
 		public async Task<string> GetLineAsync(int n) {
-			return await CallDelegateAsync("getRange", n);
+			return await CallDelegateAsync("getRange", n, 0, n, int.MaxValue);
 		}
 		public async Task<string> FirstLineAsync() {
 			return await CallDelegateAsync("getFirstLine");

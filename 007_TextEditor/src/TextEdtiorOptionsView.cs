@@ -12,10 +12,10 @@ namespace TextEditor
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class TextEdtiorOptionsView : ContentView
 	{
-		public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create (nameof (FontFamily), typeof(string), typeof (TextEditorView), "None");
-		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create (nameof (FontSize), typeof(double), typeof (TextEditorView), 0.0, BindingMode.TwoWay);
-		public static readonly BindableProperty ThemeProperty = BindableProperty.Create (nameof (Theme), typeof(Themes), typeof (TextEditorView), Themes.Theme_Default, BindingMode.TwoWay);
-		public static readonly BindableProperty ZoomProperty = BindableProperty.Create (nameof (Zoom), typeof(double), typeof (TextEditorView), 0.0, BindingMode.TwoWay);
+		public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create (nameof (FontFamily), typeof(string), typeof (TextEdtiorOptionsView), "None");
+		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create (nameof (FontSize), typeof(double), typeof (TextEdtiorOptionsView), 0.0, BindingMode.TwoWay);
+		public static readonly BindableProperty ThemeProperty = BindableProperty.Create (nameof (Theme), typeof(Themes), typeof (TextEdtiorOptionsView), Themes.Theme_Default, BindingMode.TwoWay);
+		public static readonly BindableProperty ZoomProperty = BindableProperty.Create (nameof (Zoom), typeof(double), typeof (TextEdtiorOptionsView), 0.0, BindingMode.TwoWay);
 
 		public IList<string> FontFamilyList { get; private set; }
 

@@ -47,6 +47,17 @@ namespace GUI.Controls
 		JButton _button;
 		ContentView _contentView;
 
+		public ContentButton()
+		{
+			_button = new JButton();
+			_contentView = new ContentView();
+			_button.Clicked += OnClicked;
+			_button.Pressed += OnPressed;
+			_button.Released += OnReleased;
+			Children.Add(_button);
+			Children.Add(_contentView);
+		}
+
 		public Color BorderColor
 		{
 			get { return (Color)GetValue(BorderColorProperty); }
@@ -213,5 +224,7 @@ namespace GUI.Controls
 		bool IBorderElement.IsBorderColorSet() => IsSet(BorderColorProperty);
 
 		bool IBorderElement.IsBorderWidthSet() => IsSet(BorderWidthProperty);
+
+		bool IBorderElement.IsBackgroundSet() => IsSet(BackgroundColorProperty);
 	}
 }

@@ -129,6 +129,8 @@ namespace GUI.Controls
             return IsSet(BorderWidthProperty);
         }
 
+        bool IBorderElement.IsBackgroundSet() => IsSet(BackgroundColorProperty);
+
         public void OnBorderColorPropertyChanged(Color oldValue, Color newValue)
         {
         }

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using GUI.Enumerations;
-using lorretix.Printing;
 
 namespace GUI.Controls
 {

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 
 namespace GUI.Controls
 {

@@ -80,7 +80,7 @@ namespace GUI.Controls
                 // picture, ratioX is 4 and ratioY is 2.
                 var ratioY = (info.Height / _skSvg.Picture.CullRect.Height);
                 var ratioX = (info.Width / _skSvg.Picture.CullRect.Width);
-                var matrix = SkiaSharp.SKMatrix.MakeScale(ratioX, ratioY);
+                var matrix = SkiaSharp.SKMatrix.CreateScale(ratioX, ratioY);
 
                 // AspectFit uses the smaller ratio so the whole picture stays visible. In the
                 // example, 2 gives 100x100. Any other aspect keeps the separate ratios and
@@ -89,11 +89,11 @@ namespace GUI.Controls
                 {
                     if (ratioY < ratioX)
                     {
-                        matrix = SkiaSharp.SKMatrix.MakeScale(ratioY, ratioY);
+                        matrix = SkiaSharp.SKMatrix.CreateScale(ratioY, ratioY);
                     }
                     else
                     {
-                        matrix = SkiaSharp.SKMatrix.MakeScale(ratioX, ratioX);
+                        matrix = SkiaSharp.SKMatrix.CreateScale(ratioX, ratioX);
                     }
                 }
                 else if (Aspect == Aspect.AspectFill)
@@ -102,11 +102,11 @@ namespace GUI.Controls
                     // overflow is cropped.
                     if (ratioY < ratioX)
                     {
-                        matrix = SkiaSharp.SKMatrix.MakeScale(ratioX, ratioX);
+                        matrix = SkiaSharp.SKMatrix.CreateScale(ratioX, ratioX);
                     }
                     else
                     {
-                        matrix = SkiaSharp.SKMatrix.MakeScale(ratioY, ratioY);
+                        matrix = SkiaSharp.SKMatrix.CreateScale(ratioY, ratioY);
                     }
                 }
 
@@ -129,7 +129,7 @@ namespace GUI.Controls
         {
             if (Source is StreamImageSource)
             {
-                var stream = await (Source as StreamImageSource).GetStreamAsync();
+                var stream = await ((IStreamImageSource)Source).GetStreamAsync();
 
                 using (stream)
                 {

@@ -14,7 +14,6 @@ using GUI;
 
 namespace GUI.Dialogs 
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Dialogs\\HelpDialog.xaml")]
 	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class HelpDialog : ContentDialog {
 		

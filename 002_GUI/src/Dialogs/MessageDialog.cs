@@ -9,7 +9,6 @@ using GUI.Services.I18n;
 
 namespace GUI.Dialogs 
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Dialogs\\MessageDialog.xaml")]
 	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class MessageDialog : ContentDialog 
 	{

@@ -14,7 +14,6 @@ using GUI.Enumerations;
 
 namespace GUI.Dialogs 
 {
-	[global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Dialogs\\NagscreenDialog.xaml")]
 	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class NagscreenDialog : ContentDialog {
         
