@@ -13,6 +13,7 @@ using TextEditor;
 using PCLExt.FileStorage;
 using PCLExt.FileStorage.Folders;
 using Plugin.SimpleAudioPlayer;
+using FileAccess = PCLExt.FileStorage.FileAccess;
 
 namespace JustTranslate.Translation
 {

@@ -10,6 +10,7 @@ using Smart.Core;
 using TextEditor;
 using GUI.Dialogs;
 using GUI.Models;
+using Smart.Forms.UI;
 
 namespace JustTranslate.ViewModels
 {

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
 using PCLExt.FileStorage;
-using PCLExt.FileStorage.Extensions;
 using PCLExt.FileStorage.Folders;
 using System.Text;
 using System.Threading;
@@ -20,10 +19,10 @@ using JustTranslate.Models;
 using JustTranslate.Translation;
 using JustTranslate.Views;
 using Plugin.Connectivity;
-using Smart.ComponentModel;
 using Smart.Core;
 using Smart.Forms.UI;
 using Smart.Json;
+using FileAccess = PCLExt.FileStorage.FileAccess;
 using Xamarin.Forms;
 
 namespace JustTranslate.ViewModels
@@ -401,7 +400,7 @@ namespace JustTranslate.ViewModels
             }
             catch (Exception e)
             {
-                await MessageDialog.ShowMessage(e.Message, KindOfMessage.Error);
+                await MessageDialog.ShowMessage(e.Message);
             }
         }
 
@@ -605,7 +604,7 @@ namespace JustTranslate.ViewModels
             }
             catch (Exception e)
             {
-                await MessageDialog.ShowMessage(e.Message, KindOfMessage.Error);
+                await MessageDialog.ShowMessage(e.Message);
             }
         }
 
@@ -621,7 +620,7 @@ namespace JustTranslate.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    await MessageDialog.ShowMessage(ex.Message, KindOfMessage.Error);
+                    await MessageDialog.ShowMessage(ex.Message);
                 }
             }
             else

@@ -14,6 +14,7 @@ using JustTranslate.ViewModels;
 using Smart.Core;
 using Smart.Forms;
 using Xamarin.Forms;
+using Xamarin.Forms.StyleSheets;
 
 namespace JustTranslate.Views
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using JustTranslate.Services;
 
 namespace JustTranslate.Translation
 {
@@ -29,7 +28,7 @@ namespace JustTranslate.Translation
             // Awaited on every call, so IsDemo always reflects the latest registration status
             // before the length is adjusted.
             var isRegistered = await GUI.Registration.RegistationController.Current.Status;
-            IsDemo = (isRegistered != GUI.Registration.RegistrationResult.GoodReg);
+            IsDemo = (isRegistered != GUI.Registration.RegistrationResult.Success);
             if (IsDemo && length > TranslationController.Current.DEMO_TEXT_LIMIT)
                 length -= TranslationController.Current.DEMO_TEXT_LIMIT;
 

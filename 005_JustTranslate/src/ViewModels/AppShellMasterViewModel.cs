@@ -8,6 +8,7 @@ using GUI.Services.I18n;
 using JustTranslate.Views;
 using Smart.Core;
 using Xamarin.Forms;
+using MenuItem = GUI.Elements.MenuItem;
 
 namespace JustTranslate.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GUI.Diagnostics;
 using GUI.Dialogs;
 using GUI.Elements;
 using GUI.Interfaces;
@@ -8,7 +7,6 @@ using GUI.Registration;
 using GUI.Services.Platform;
 using GUI.Services.WebAddresses;
 using Smart.Core;
-using Smart.Forms.Services.Connectivity;
 using Xamarin.Forms;
 using Application = Xamarin.Forms.Application;
 using JustTranslate.Dialogs;

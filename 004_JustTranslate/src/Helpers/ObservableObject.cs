@@ -1,0 +1,6 @@
+namespace JustTranslate.Helpers
+{
+    public class ObservableObject : GUI.Utilities.ObservableObject
+    {
+    }
+}
