@@ -9,6 +9,7 @@ using GUI.Printing;
 using GUI.Controls;
 using System.Windows.Input;
 using GUI.Enumerations;
+using GUI.Services;
 using System.Collections.Generic;
 using Smart.Json.Serialization;
 using WeCantSpell.Hunspell;
@@ -353,15 +354,23 @@ namespace TextEditor {
 			CallDelegate("print");
 		}
 		void OnCutInvoked(object obj) {
-			CallDelegate("cut");
+			CopyToClipboardAsync("cut");
 		}
 
 		public void OnCopyInvoked(object obj) {
-			CallDelegate("copy");
+			CopyToClipboardAsync("copy");
 		}
 
 		public void OnPasteInvoked(object obj) {
-			CallDelegate("paste");
+			CallDelegate("paste", DependencyService.Get<IClipboard>()?.GetText() ?? "");
+		}
+
+		/// <summary>The page hands the cut or copied text back; it goes to the desktop's clipboard.</summary>
+		async void CopyToClipboardAsync(string function) {
+			var text = await CallDelegateAsync(function);
+			if(!string.IsNullOrEmpty(text)) {
+				DependencyService.Get<IClipboard>()?.SetText(text);
+			}
 		}
 
 		public void OnUndoInvoked(object obj) {

@@ -75,6 +75,8 @@ namespace PCLExt.FileStorage
 
         string Full(string name) => System.IO.Path.Combine(Path, name);
 
+        static IFile FileAt(string path) => DependencyService.Get<IFileFactory>()?.FromPath(path) ?? new BaseFile(path);
+
         public Task<ExistenceCheckResult> CheckExistsAsync(string name, CancellationToken cancellationToken = default) =>
             Task.FromResult(File.Exists(Full(name)) ? ExistenceCheckResult.FileExists
                 : Directory.Exists(Full(name)) ? ExistenceCheckResult.FolderExists : ExistenceCheckResult.NotFound);
@@ -103,7 +105,7 @@ namespace PCLExt.FileStorage
             }
             Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
             if (!File.Exists(path)) File.WriteAllBytes(path, new byte[0]);
-            return Task.FromResult<IFile>(new BaseFile(path));
+            return Task.FromResult(FileAt(path));
         }
 
         static string Unique(string path, Func<string, bool> exists)
@@ -119,10 +121,10 @@ namespace PCLExt.FileStorage
             Directory.Exists(Full(name)) ? Task.FromResult<IFolder>(new BaseFolder(Full(name))) : throw new DirectoryNotFoundException(Full(name));
 
         public Task<IFile> GetFileAsync(string name, CancellationToken cancellationToken = default) =>
-            File.Exists(Full(name)) ? Task.FromResult<IFile>(new BaseFile(Full(name))) : throw new FileNotFoundException(Full(name));
+            File.Exists(Full(name)) ? Task.FromResult(FileAt(Full(name))) : throw new FileNotFoundException(Full(name));
 
         public Task<IList<IFile>> GetFilesAsync(CancellationToken cancellationToken = default) =>
-            Task.FromResult<IList<IFile>>(Directory.GetFiles(Path).Select(f => (IFile)new BaseFile(f)).ToList());
+            Task.FromResult<IList<IFile>>(Directory.GetFiles(Path).Select(FileAt).ToList());
     }
 }
 
@@ -133,6 +135,12 @@ namespace PCLExt.FileStorage.Abstractions
     {
         string LocalStorage { get; }
         string ApplicationFolder { get; }
+    }
+
+    /// <summary>Makes the platform's file objects, registered with DependencyService by the platform head.</summary>
+    public interface IFileFactory
+    {
+        IFile FromPath(string path);
     }
 
     /// <summary>The platform's user libraries.</summary>
