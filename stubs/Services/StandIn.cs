@@ -34,18 +34,25 @@ namespace Stubs.Services
 
         /// <summary>Starts the proxy on 127.0.0.1 (port 0 = any free port), writes the CA as PEM to caFile
         /// (a temporary file when null) and serves in the background until the process ends.</summary>
+        static TcpListener s_listener;
+
+        /// <summary>Stops listening (Start serves again, with the same CA).</summary>
+        public static void Stop() => s_listener?.Stop();
+
         public static (int port, string caFile) Start(int port = 0, string caFile = null, string subscribersFile = null)
         {
             caFile = Path.GetFullPath(caFile ?? Path.Combine(Path.GetTempPath(), "stubs-services-ca-" + Guid.NewGuid().ToString("N") + ".pem"));
             File.WriteAllText(caFile, s_ca.Value.ExportCertificatePem() + "\n");
             Sites.SubscribersFile = subscribersFile;
-            var listener = new TcpListener(IPAddress.Loopback, port);
+            var listener = s_listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Task.Run(async () =>
             {
                 while (true)
                 {
-                    var client = await listener.AcceptTcpClientAsync();
+                    TcpClient client;
+                    try { client = await listener.AcceptTcpClientAsync(); }
+                    catch (Exception) { return; }
                     _ = Task.Run(() => ServeAsync(client));
                 }
             });

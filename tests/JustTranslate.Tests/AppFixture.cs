@@ -19,9 +19,14 @@ namespace JustTranslate.Tests
 
         public List<string> StartLog { get; } = new List<string>();
 
+        /// <summary>The web services' stand-in, where the test settings point the proxy variables.</summary>
+        public static void StartServices() =>
+            Stubs.Services.StandIn.Start(new Uri(Environment.GetEnvironmentVariable("HTTPS_PROXY")).Port, Environment.GetEnvironmentVariable("SSL_CERT_FILE"));
+
         public AppFixture()
         {
             Environment.SetEnvironmentVariable("HOME", Home);
+            StartServices();
             MainLoop.EnsureStarted();
             MainLoop.Run(() =>
             {

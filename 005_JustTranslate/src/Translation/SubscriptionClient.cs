@@ -19,8 +19,8 @@ namespace JustTranslate.Translation
 
         /// <summary>
         /// Returns the number of characters that may be sent. For unregistered users a length over
-        /// DEMO_TEXT_LIMIT is reduced by that limit, so 5000 with a limit of 1000 gives 4000; a
-        /// length at or under the limit comes back unchanged.
+        /// DEMO_TEXT_LIMIT is cut to that limit, so 5000 with a limit of 1000 gives 1000; a length
+        /// at or under the limit comes back unchanged.
         /// </summary>
         public async Task<int> AddTranslationTransactionAsync(string sourceLanguage, string targetLanguage, int length)
         {
@@ -30,7 +30,7 @@ namespace JustTranslate.Translation
             var isRegistered = await GUI.Registration.RegistationController.Current.Status;
             IsDemo = (isRegistered != GUI.Registration.RegistrationResult.Success);
             if (IsDemo && length > TranslationController.Current.DEMO_TEXT_LIMIT)
-                length -= TranslationController.Current.DEMO_TEXT_LIMIT;
+                length = TranslationController.Current.DEMO_TEXT_LIMIT;
 
             return await Task.FromResult(length);
         }

@@ -74,7 +74,7 @@ namespace WebKit
 					ExecutablePath = ChromiumPath,
 					Pipe = true,
 					UserDataDir = Path.Combine(dir, "profile"),
-					Args = new[] { "--no-sandbox", "--no-zygote", "--disable-gpu", "--disable-dev-shm-usage",
+					Args = new[] { "--no-sandbox", "--no-proxy-server", "--no-zygote", "--disable-gpu", "--disable-dev-shm-usage",
 						"--disable-background-networking", "--disable-component-update", "--disable-sync", "--no-first-run" },
 				});
 			}
