@@ -7,7 +7,9 @@ namespace JustTranslate.Tests
     [Collection("app")]
     public class AppTests
     {
-        public AppTests(AppFixture app) { }
+        readonly AppFixture _app;
+
+        public AppTests(AppFixture app) { _app = app; }
 
         [Fact]
         public void ShellHoldsTheMenuAndTheWorkbenchWithItsLanguages()
@@ -18,8 +20,7 @@ namespace JustTranslate.Tests
             var model = shell.WorkBenchModel;
             Assert.Equal("*", model.SourceModel.Languages.First().Code);
             Assert.DoesNotContain(model.TargetModel.Languages, l => l.Code == "*");
-            Assert.Equal("en", model.SourceModel.Language);
-            Assert.Equal("de", model.TargetModel.Language);
+            Assert.Equal(("en", "de"), _app.StartLanguages);
             Assert.Equal("From:", model.SourceModel.Title);
             Assert.Equal("To:", model.TargetModel.Title);
         }
