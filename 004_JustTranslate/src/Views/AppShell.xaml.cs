@@ -427,7 +427,7 @@ namespace JustTranslate.Views
                     }),
                     RegisterCommand = new BaseCommand(async (param) =>
                     {
-                        (param as View).IsEnabled = false;
+                        (param as VisualElement).IsEnabled = false;
 
                         // The button is disabled while the registration dialog is open, which
                         // blocks a second dialog. After a successful registration the nag screen
@@ -446,7 +446,7 @@ namespace JustTranslate.Views
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            (param as View).IsEnabled = true;
+                            (param as VisualElement).IsEnabled = true;
                         });
                     }),
                 };
@@ -463,6 +463,8 @@ namespace JustTranslate.Views
                     if (result1 == ContentDialogResult.Primary)
                     {
                         Preferences.Current.Sessions = dialog.Sessions + 1;
+                        SessionTimer.Current.MaxSessionTime = Preferences.Current.MaxSessionTime;
+                        SessionTimer.Current.TimeConsumed = Preferences.Current.TimeConsumed;
                         SessionTimer.Current.StartTimer();
                     }
                     else if (result1 == ContentDialogResult.None)
