@@ -25,6 +25,8 @@ namespace Xamarin.Forms
 		static bool logging;
 		public static bool IsInitialized { get; private set; }
 
+		static readonly object alertSubscriber = new object();
+
 		public static void Init()
 		{
 			MainLoop.EnsureStarted();
@@ -41,6 +43,12 @@ namespace Xamarin.Forms
 			{
 				logging = true;
 				Log.Listeners.Add(new DelegateLogListener((c, m) => Console.Error.WriteLine($"[forms] {c}: {m}")));
+				// Alerts (NSAlert): reported on the host log and answered with their cancel button.
+				MessagingCenter.Subscribe<Page, AlertArguments>(alertSubscriber, Page.AlertSignalName, (page, alert) =>
+				{
+					Host.Log($"[alert] {Host.Quote(alert.Title)} {Host.Quote(alert.Message)} [{alert.Cancel ?? alert.Accept}]");
+					alert.SetResult(alert.Cancel == null);
+				});
 			}
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
 			IsInitialized = true;

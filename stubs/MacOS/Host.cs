@@ -548,7 +548,8 @@ namespace Stubs.MacOS
 			{
 				case Page p:
 					leaf = false;
-					return $"page {p.GetType().Name}{(string.IsNullOrEmpty(p.Title) ? "" : " " + Quote(p.Title))}";
+					return $"page {p.GetType().Name}{(string.IsNullOrEmpty(p.Title) ? "" : " " + Quote(p.Title))}"
+						+ (p.BackgroundColor.IsDefault ? "" : " background " + p.BackgroundColor.ToHex());
 				case Label l:
 					var text = l.FormattedText?.ToString() ?? l.Text;
 					return string.IsNullOrEmpty(text) ? null : $"label {Quote(text)}{Named(l)}";

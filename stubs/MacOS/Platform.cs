@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.MacOS: renderers, the platform that gives every element on screen a native
 // view (its Superview chain follows the element's Parent chain), and FormsApplicationDelegate. Nothing is drawn.
 using System;
+using System.Reflection;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -162,6 +163,8 @@ namespace Xamarin.Forms.Platform.MacOS
 		public static void SetRenderer(VisualElement element, IVisualElementRenderer value) => element.SetValue(RendererProperty, value);
 
 		/// <summary>The registered renderer of the element's type (Registrar), else a plain one.</summary>
+		static readonly PropertyInfo IsPlatformEnabledProperty = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
 		public static IVisualElementRenderer CreateRenderer(VisualElement element)
 		{
 			IVisualElementRenderer renderer = null;
@@ -169,6 +172,8 @@ namespace Xamarin.Forms.Platform.MacOS
 			catch (Exception e) { Host.ReportException(e); }
 			renderer = renderer ?? new DefaultRenderer();
 			SetRenderer(element, renderer);
+			// As on every platform: an element with a renderer runs its pending platform actions (alerts, …).
+			IsPlatformEnabledProperty?.SetValue(element, true);
 			renderer.SetElement(element);
 			return renderer;
 		}

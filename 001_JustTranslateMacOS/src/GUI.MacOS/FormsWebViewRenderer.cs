@@ -52,7 +52,7 @@ namespace GUI.MacOS
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName == FormsWebView.SourceProperty.PropertyName || e.PropertyName == FormsWebView.ContentTypeProperty.PropertyName)
+            if (e.PropertyName == FormsWebView.SourceProperty.PropertyName)
                 Load();
         }
 

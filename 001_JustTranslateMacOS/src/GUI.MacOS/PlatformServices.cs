@@ -68,7 +68,7 @@ namespace GUI.MacOS
     /// <summary>The application's name and version, from the program's assembly (the bundle on macOS).</summary>
     public class AppInfoImplementation : IAppInfoService
     {
-        static Assembly Program => Assembly.GetEntryAssembly() ?? typeof(AppInfoImplementation).Assembly;
+        static Assembly Program => typeof(AppInfoImplementation).Assembly;
 
         public string GetPackageName() => Program.GetName().Name;
         public string GetProductName() => Program.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? GetPackageName();

@@ -16,12 +16,27 @@ namespace GUI.MacOS
     {
         PrintContainer _container;
 
-        public void InitPrintService(PrintContainer container) => _container = container;
+        /// <summary>The first editor's container serves all editors: a later one (a dialog's preview) may leave the screen.</summary>
+        public void InitPrintService(PrintContainer container) => _container = _container ?? container;
 
-        public FormsWebView GetWebViewForPrinting() => _container?.WebView;
+        int _loads, _printed;
 
+        public FormsWebView GetWebViewForPrinting()
+        {
+            if (_loads == 0 && _container != null)
+            {
+                _loads = 1;
+                _container.WebView.OnContentLoaded += (sender, e) => _loads++;
+            }
+            return _container?.WebView;
+        }
+
+        /// <summary>Prints the page once per load, however many editors asked for it.</summary>
         public Task PrintAsync()
         {
+            if (_printed == _loads)
+                return Task.CompletedTask;
+            _printed = _loads;
             var webView = (Platform.GetRenderer(GetWebViewForPrinting()) as FormsWebViewRenderer)?.Control;
             webView?.GetPrintOperation(NSPrintInfo.SharedPrintInfo).RunOperation();
             return Task.CompletedTask;

@@ -34,8 +34,9 @@ namespace GUI.Dialogs
             dialogTask = OpenAsync();
             return dialogTask;
         }
-        private void OnPrimaryButtonClick(object sender, EventArgs e)
+        private void OnPrimaryButtonClick(object sender, ContentDialogArgs e)
         {
+            e.ShouldClose = false;
             if (IsEmailSyntaxValid(Email.Text))
             {
                 // This call is not awaited, so the handler returns at once and the dialog stays
