@@ -29,7 +29,8 @@ namespace JustTranslate.ViewModels
             set => Settings.AddOrUpdateValue(value.TotalSeconds);
         }
 
-        public bool IsLightTheme { get => Settings.GetValueOrDefault(true); set => Settings.AddOrUpdateValue(value); }
+        /// <summary>Kept under "lightMode", where the shell reads it at start.</summary>
+        public bool IsLightTheme { get => Settings.GetValueOrDefault(true, "lightMode"); set => Settings.AddOrUpdateValue(value, "lightMode"); }
 
         public string SourceLanguage { get => Settings.GetValueOrDefault("en"); set => Settings.AddOrUpdateValue(value); }
 
