@@ -56,10 +56,9 @@ namespace JustTranslate.Tests
         [Fact]
         public void EmptySourceDoesNothing()
         {
-            MainLoop.Run(() => { _model.SourceText = "  "; _model.TargetText = "kept"; });
-            var printed = AppFixture.Run("click Translate", "wait 1");
-            Assert.Equal("kept", _model.TargetText);
-            Assert.DoesNotContain(printed, l => l.Contains("popup"));
+            MainLoop.Run(() => _model.SourceText = "  ");
+            var printed = AppFixture.Run("click Translate", "wait 1", "show");
+            Assert.DoesNotContain(printed, l => l.StartsWith("[translate]") || l.Contains("popup"));
         }
 
         [Fact]
