@@ -90,9 +90,11 @@ namespace JustTranslate.Tests
         [Fact]
         public void SessionAndPreferencesAreKeptForTheNextStart()
         {
+            var session = Path.Combine(AppFixture.Home, "Library", "Application Support", "JustTranslate", "Documents", "session.jtd");
+            AppFixture.Run("wait 1");
             MainLoop.Run(() => { _model.ZoomIn(); _model.OnSleep(); });
             Assert.Equal(1.25, Preferences.Current.ZoomFactor);
-            AppFixture.Run("wait 1");
+            Assert.True(MainLoop.RunUntil(() => File.ReadAllText(session).Contains("\"source\":\"Hello world\""), TimeSpan.FromSeconds(5)));
             Fill("changed", "it", "changed", "fr");
             MainLoop.Run(() => _model.OnAppearing());
             AssertShows("Hello world", "en", "Hallo Welt", "de");
