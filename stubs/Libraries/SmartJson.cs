@@ -46,7 +46,8 @@ namespace Smart.Json
         public static T DeserializeObject<T>(string value)
         {
             try { return NJ.JsonConvert.DeserializeObject<T>(value, Settings); }
-            catch (NJ.JsonReaderException e) { throw new JsonReaderException(e.Message, e.LineNumber, e.LinePosition, e); }
+            // Smart.Json counts columns from 1 at the character in error; Newtonsoft counts the characters before it.
+            catch (NJ.JsonReaderException e) { throw new JsonReaderException(e.Message, e.LineNumber, e.LinePosition + 1, e); }
         }
     }
 }

@@ -441,7 +441,7 @@ namespace AppKit
 				return (nint)(long)NSModalResponse.Cancel;
 			}
 			Accept(Path.GetFullPath(line.StartsWith("~/") ? Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "", line.Substring(2)) : line));
-			return (nint)(long)NSModalResponse.OK;
+			return (nint)(long)(Url == null ? NSModalResponse.Cancel : NSModalResponse.OK);
 		}
 
 		protected virtual void Accept(string path)
@@ -466,6 +466,12 @@ namespace AppKit
 
 		protected override void Accept(string path)
 		{
+			if (!File.Exists(path) && !(CanChooseDirectories && Directory.Exists(path)))
+			{
+				Host.Log($"[{Kind}] no such file: {path}");
+				Url = null;
+				return;
+			}
 			Url = NSUrl.FromFilename(path);
 			Urls = new[] { Url };
 		}

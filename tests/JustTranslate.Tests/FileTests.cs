@@ -85,6 +85,9 @@ namespace JustTranslate.Tests
             File.WriteAllText(path, "{\"version\":0,\"source_language\":\"fr\",\"source\":\"Bonjour\",\"target_language\":\"en\",\"target\":\"Hello\"}\n rest of a longer file\"}");
             WithPanel("menu menu_file_open", path);
             AssertShows("Bonjour", "fr", "Hello", "en");
+            File.WriteAllText(path, "{\"version\":0,\"source_language\":\"it\",\"source\":\"Ciao\",\"target_language\":\"en\",\"target\":\"Hello\"}file\"}");
+            WithPanel("menu menu_file_open", path);
+            AssertShows("Ciao", "it", "Hello", "en");
         }
 
         [Fact]

@@ -285,7 +285,7 @@ namespace WebKit
 		public NSPrintOperation GetPrintOperation(NSPrintInfo printInfo) => new NSPrintOperation(printInfo, file => Task.Run(async () =>
 		{
 			var p = await LoadedPage().ConfigureAwait(false);
-			await p.PdfAsync(file, new PdfOptions { Width = printInfo.PaperSize.Width + "px", Height = printInfo.PaperSize.Height + "px" }).ConfigureAwait(false);
+			await p.PdfAsync(file, new PdfOptions { Width = printInfo.PaperSize.Width / 72 + "in", Height = printInfo.PaperSize.Height / 72 + "in" }).ConfigureAwait(false);
 		}));
 
 		// ---- host stand-in ----
