@@ -402,6 +402,8 @@ namespace Stubs.MacOS
 		{
 			var view = Window?.FirstResponder as NSView;
 			var input = NativeOf<ITextInputTarget>(view).FirstOrDefault();
+			var owner = Platform.FindElement(view);
+			if (input != null && owner != null && !Enabled(owner)) { Log($"[type] {owner.GetType().Name}{Named(owner)} is disabled"); return; }
 			if (input != null) { Log("[type] " + Quote(text)); await input.TypeAsync(text); return; }
 			var el = Platform.FindElement(view) as InputView;
 			if (el == null)
