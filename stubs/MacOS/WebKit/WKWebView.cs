@@ -256,7 +256,27 @@ namespace WebKit
 
 		// Waits for the pending load. Result: null for undefined/null/functions, strings as they are, numbers and
 		// booleans as their text, objects as JSON (all NSString); promises are awaited.
-		public Task<NSObject> EvaluateJavaScriptAsync(string javascript) => Task.Run(async () =>
+		// Scripts run in the order they are given, as in WebKit: each waits for the one before (2 s at most, so a
+		// script that waits for the page's own calls into C# cannot block the others).
+		readonly object evaluationLock = new object();
+		Task evaluationTail = Task.CompletedTask;
+
+		public Task<NSObject> EvaluateJavaScriptAsync(string javascript)
+		{
+			lock (evaluationLock)
+			{
+				var previous = evaluationTail;
+				var run = Task.Run(async () =>
+				{
+					await Task.WhenAny(previous, Task.Delay(2000)).ConfigureAwait(false);
+					return await EvaluateNowAsync(javascript).ConfigureAwait(false);
+				});
+				evaluationTail = run;
+				return run;
+			}
+		}
+
+		async Task<NSObject> EvaluateNowAsync(string javascript)
 		{
 			var p = await LoadedPage().ConfigureAwait(false);
 			string result;
@@ -268,7 +288,7 @@ namespace WebKit
 			}
 			catch (PuppeteerException e) { throw new WKJavaScriptException(e.Message, e); }
 			return result == null ? null : (NSObject)new NSString(result);
-		});
+		}
 
 		// The handler runs on the creating thread; error is always null (a failure gives a null result).
 		public void EvaluateJavaScript(string javascript, WKJavascriptEvaluationResult completionHandler)
