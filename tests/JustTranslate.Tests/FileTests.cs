@@ -19,13 +19,18 @@ namespace JustTranslate.Tests
             Fill("Hello world", "en", "Hallo Welt", "de");
         }
 
-        void Fill(string source, string sourceLanguage, string target, string targetLanguage) => MainLoop.Run(() =>
+        /// <summary>Sets both editors and lets their pages' echo of the new text come back.</summary>
+        void Fill(string source, string sourceLanguage, string target, string targetLanguage)
         {
-            _model.SourceText = source;
-            _model.SourceLanguage = sourceLanguage;
-            _model.TargetText = target;
-            _model.TargetLanguage = targetLanguage;
-        });
+            MainLoop.Run(() =>
+            {
+                _model.SourceText = source;
+                _model.SourceLanguage = sourceLanguage;
+                _model.TargetText = target;
+                _model.TargetLanguage = targetLanguage;
+            });
+            AppFixture.Run("wait 1");
+        }
 
         /// <summary>Runs a command that opens a panel, answering it with the path (empty: cancel).</summary>
         static void WithPanel(string command, string path)

@@ -18,12 +18,7 @@ namespace GUI.Controls
         public string Icon { get => (string)GetValue(IconProperty); set => SetValue(IconProperty, value); }
         public double IconSize { get => (double)GetValue(IconSizeProperty); set => SetValue(IconSizeProperty, value); }
 
-        void UpdateIcon()
-        {
-            var module = Iconize.FindModuleOf(Icon);
-            Text = module == null ? Icon : module.Icons[Icon].ToString();
-            FontFamily = module?.FontFamily;
-        }
+        void UpdateIcon() => (Text, FontFamily) = Iconize.Glyph(Icon);
     }
 
     /// <summary>A label that shows the glyph of an icon key in its module's font.</summary>
@@ -35,12 +30,7 @@ namespace GUI.Controls
         public string Icon { get => (string)GetValue(IconProperty); set => SetValue(IconProperty, value); }
         public double IconSize { get => (double)GetValue(IconSizeProperty); set => SetValue(IconSizeProperty, value); }
 
-        void UpdateIcon()
-        {
-            var module = Iconize.FindModuleOf(Icon);
-            Text = module == null ? Icon : module.Icons[Icon].ToString();
-            FontFamily = module?.FontFamily;
-        }
+        void UpdateIcon() => (Text, FontFamily) = Iconize.Glyph(Icon);
     }
 
     /// <summary>The title bar of a side menu: the product's name.</summary>

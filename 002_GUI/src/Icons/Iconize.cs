@@ -6,26 +6,24 @@ namespace GUI.Icons.Module
     /// <summary>An icon font: its family name and the glyph of each icon key it knows.</summary>
     public abstract class IconModule
     {
-        protected IconModule(string fontFamily, string prefix, IDictionary<string, char> icons)
+        protected IconModule(string fontFamily, IDictionary<string, char> icons)
         {
             FontFamily = fontFamily;
-            Prefix = prefix;
             Icons = icons;
         }
 
         public string FontFamily { get; }
-        public string Prefix { get; }
         public IDictionary<string, char> Icons { get; }
     }
 
     public class EntypoPlusModule : IconModule
     {
-        public EntypoPlusModule() : base("entypo-plus", "ep-", new Dictionary<string, char> { ["ep-export"] = '\uE715', ["ep-mic"] = '\uE74C', ["ep-print"] = '\uE779' }) { }
+        public EntypoPlusModule() : base("entypo-plus", new Dictionary<string, char> { ["ep-export"] = '\uE715', ["ep-mic"] = '\uE74C', ["ep-print"] = '\uE779' }) { }
     }
 
     public class FontAwesomeModule : IconModule
     {
-        public FontAwesomeModule() : base("FontAwesome", "fa-", new Dictionary<string, char>
+        public FontAwesomeModule() : base("FontAwesome", new Dictionary<string, char>
         {
             ["fa-clipboard"] = '\uF0EA', ["fa-cog"] = '\uF013', ["fa-facebook"] = '\uF09A', ["fa-file-o"] = '\uF016',
             ["fa-files-o"] = '\uF0C5', ["fa-floppy-o"] = '\uF0C7', ["fa-folder-open-o"] = '\uF115', ["fa-home"] = '\uF015',
@@ -38,35 +36,35 @@ namespace GUI.Icons.Module
 
     public class IoniconsModule : IconModule
     {
-        public IoniconsModule() : base("Ionicons", "ion-", new Dictionary<string, char> { ["ion-scissors"] = '\uF34B', ["ion-search"] = '\uF21F' }) { }
+        public IoniconsModule() : base("Ionicons", new Dictionary<string, char> { ["ion-scissors"] = '\uF34B', ["ion-search"] = '\uF21F' }) { }
     }
 
     public class MaterialModule : IconModule
     {
-        public MaterialModule() : base("Material Icons", "md-", new Dictionary<string, char> { ["md-security"] = '\uE32A' }) { }
+        public MaterialModule() : base("Material Icons", new Dictionary<string, char> { ["md-security"] = '\uE32A' }) { }
     }
 
     public class MeteoconsModule : IconModule
     {
-        public MeteoconsModule() : base("Meteocons", "mc-", new Dictionary<string, char>()) { }
+        public MeteoconsModule() : base("Meteocons", new Dictionary<string, char>()) { }
     }
 
     public class SimpleLineIconsModule : IconModule
     {
-        public SimpleLineIconsModule() : base("simple-line-icons", "sli-", new Dictionary<string, char>()) { }
+        public SimpleLineIconsModule() : base("simple-line-icons", new Dictionary<string, char>()) { }
     }
 
     public class TypiconsModule : IconModule
     {
-        public TypiconsModule() : base("typicons", "typcn-", new Dictionary<string, char>()) { }
+        public TypiconsModule() : base("typicons", new Dictionary<string, char>()) { }
     }
 
     public class WeatherIconsModule : IconModule
     {
-        public WeatherIconsModule() : base("Weather Icons", "wi-", new Dictionary<string, char>()) { }
+        public WeatherIconsModule() : base("Weather Icons", new Dictionary<string, char>()) { }
     }
 
-    /// <summary>The registered icon modules; a key such as "fa-undo" is found in the module of its prefix.</summary>
+    /// <summary>The registered icon modules; a key such as "fa-undo" is found in the module that knows it.</summary>
     public static class Iconize
     {
         static readonly List<IconModule> Modules = new List<IconModule>();
@@ -78,6 +76,13 @@ namespace GUI.Icons.Module
         }
 
         public static IconModule FindModuleOf(string key) => key == null ? null : Modules.FirstOrDefault(m => m.Icons.ContainsKey(key));
+
+        /// <summary>The glyph of the key and the font that draws it (the key itself when no module knows it).</summary>
+        public static (string Text, string FontFamily) Glyph(string key)
+        {
+            var module = FindModuleOf(key);
+            return module == null ? (key, null) : (module.Icons[key].ToString(), module.FontFamily);
+        }
     }
 
     public class IconizeBuilder

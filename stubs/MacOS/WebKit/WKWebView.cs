@@ -256,7 +256,7 @@ namespace WebKit
 
 		// Waits for the pending load. Result: null for undefined/null/functions, strings as they are, numbers and
 		// booleans as their text, objects as JSON (all NSString); promises are awaited.
-		// Scripts run in the order they are given, as in WebKit: each waits for the one before (2 s at most, so a
+		// Scripts run in the order they are given, as in WebKit: each waits for the one before (0.2 s at most, so a
 		// script that waits for the page's own calls into C# cannot block the others).
 		readonly object evaluationLock = new object();
 		Task evaluationTail = Task.CompletedTask;
@@ -268,7 +268,7 @@ namespace WebKit
 				var previous = evaluationTail;
 				var run = Task.Run(async () =>
 				{
-					await Task.WhenAny(previous, Task.Delay(2000)).ConfigureAwait(false);
+					await Task.WhenAny(previous, Task.Delay(200)).ConfigureAwait(false);
 					return await EvaluateNowAsync(javascript).ConfigureAwait(false);
 				});
 				evaluationTail = run;
