@@ -59,11 +59,20 @@ namespace JustTranslate.Tests
         }
 
         [Fact]
-        public void TrialClockRunsWithThePreferencesTimes()
+        public void TrialThatRunsOutInUseIsStoredAsExpired()
         {
-            Assert.True(SessionTimer.Current.IsRunning);
-            Assert.Equal(Preferences.Current.MaxSessionTime, SessionTimer.Current.MaxSessionTime);
-            Assert.Equal(TimeSpan.FromMinutes(30), SessionTimer.Current.MaxSessionTime);
+            var banked = MainLoop.Invoke(() => SessionTimer.Current.TimeConsumed);
+            MainLoop.Run(() => SessionTimer.Current.TimeConsumed = Preferences.Current.MaxSessionTime);
+            try
+            {
+                // The timer ticks once a minute.
+                Assert.True(MainLoop.RunUntil(() => Preferences.Current.TimeConsumed == Preferences.Current.MaxSessionTime, TimeSpan.FromSeconds(70)));
+            }
+            finally
+            {
+                MainLoop.Run(() => SessionTimer.Current.TimeConsumed = banked);
+                MainLoop.Run(() => Preferences.Current.TimeConsumed = banked);
+            }
         }
 
         [Fact]

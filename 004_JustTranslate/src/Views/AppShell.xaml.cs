@@ -77,8 +77,9 @@ namespace JustTranslate.Views
             IsPresented = true;
 
             // The consumed session time is written to preferences every period, so it is kept even
-            // if the app quits without warning.
+            // if the app quits without warning; once the trial has run out, all of it is stored as consumed.
             SessionTimer.Current.NextTimePeriod += OnNextTimePeriod;
+            SessionTimer.Current.SessionExpired += OnSessionExpired;
 
             // Started without waiting for it to finish, so web addresses may not be loaded yet
             // when the first page appears.
@@ -86,6 +87,8 @@ namespace JustTranslate.Views
         }
 
         private void OnNextTimePeriod(object sender, SessionTimerEventArgs e) => Preferences.Current.TimeConsumed = e.TimeConsumed;
+
+        private void OnSessionExpired(object sender, EventArgs e) => Preferences.Current.TimeConsumed = Preferences.Current.MaxSessionTime;
 
         private void UpdateToolbarItems()
         {
