@@ -369,6 +369,30 @@ namespace AppKit
 		public string GetStringForType(string dataType) { lock (data) return data.TryGetValue(Type(dataType), out var s) ? s : null; }
 	}
 
+	/// <summary>The installed font families: this machine's fontconfig list (fc-list).</summary>
+	public class NSFontManager : NSObject
+	{
+		public static NSFontManager SharedFontManager { get; } = new NSFontManager();
+
+		public string[] AvailableFontFamilies
+		{
+			get
+			{
+				try
+				{
+					var fcList = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("fc-list", ": family") { RedirectStandardOutput = true, UseShellExecute = false });
+					var families = fcList.StandardOutput.ReadToEnd().Split('\n').Select(l => l.Split(',')[0].Trim()).Where(f => f.Length > 0);
+					fcList.WaitForExit();
+					return families.Distinct().OrderBy(f => f).ToArray();
+				}
+				catch (System.ComponentModel.Win32Exception)
+				{
+					return new string[0];
+				}
+			}
+		}
+	}
+
 	/// <summary>The recent documents, kept in $HOME/.config/JustTranslate/recent.json.</summary>
 	public class NSDocumentController : NSObject
 	{

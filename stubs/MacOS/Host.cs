@@ -430,7 +430,7 @@ namespace Stubs.MacOS
 				{
 					var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 					var inner = InnerButton(e);
-					if (e is Button b) { if (Done($"button {Quote(b.Text ?? "")}{Named(b)}", b)) b.SendClicked(); }
+					if (e is Button b) { if (Done($"button {Quote(ButtonText(b))}{Named(b)}", b)) b.SendClicked(); }
 					else if (e is ImageButton ib) { if (Done($"button{Named(ib)}", ib)) ib.SendClicked(); }
 					else if (inner != null) { if (Done($"button {Quote(Texts(e))}{Named(e)}", inner)) inner.SendClicked(); }
 					else if (tap != null) { if (Done($"{(e is Label l ? "label " + Quote(l.Text) : e.GetType().Name)}{Named(e)}", e)) tap.SendTapped((View)e); }
@@ -446,6 +446,9 @@ namespace Stubs.MacOS
 		static Button InnerButton(Element e) => e is Layout<View> l && l.Children.Any(c => c is ContentView)
 			? l.Children.OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text) && NameOf(b) == null) : null;
 
+		/// <summary>A button's text, or the icon key (e.g. "fa-refresh") of one that shows only an icon's glyph.</summary>
+		static string ButtonText(Button b) => b.GetType().GetProperty("Icon")?.GetValue(b) as string ?? b.Text ?? "";
+
 		static bool Done(string what, Element e)
 		{
 			bool ok = Enabled(e);
@@ -453,9 +456,9 @@ namespace Stubs.MacOS
 			return ok;
 		}
 
-		/// <summary>Elements showing this text: buttons, labels (then their clickable container), toolbar items, list items.</summary>
+		/// <summary>Elements showing this text: buttons (or their icon key), labels (then their clickable container), toolbar items, list items.</summary>
 		static IEnumerable<Element> ByText(Element root, string text)
-			=> Visible(root).Concat(ToolbarItems(root)).Where(e => e is Button b && b.Text == text || e is Label l && l.Text == text
+			=> Visible(root).Concat(ToolbarItems(root)).Where(e => e is Button b && (b.Text == text || ButtonText(b) == text) || e is Label l && l.Text == text
 				|| e is MenuItem m && m.Text == text || e is ListView lv && Items(lv.ItemsSource).Any(i => ItemText(i) == text));
 
 		static void ClickListItem(ListView list, string text)
@@ -556,7 +559,7 @@ namespace Stubs.MacOS
 					var text = l.FormattedText?.ToString() ?? l.Text;
 					return string.IsNullOrEmpty(text) ? null : $"label {Quote(text)}{Named(l)}";
 				case Button b:
-					return string.IsNullOrEmpty(b.Text) && NameOf(b) == null ? null : $"button {Quote(b.Text ?? "")}{Named(b)}{State(b)}";
+					return string.IsNullOrEmpty(b.Text) && NameOf(b) == null ? null : $"button {Quote(ButtonText(b))}{Named(b)}{State(b)}";
 				case ImageButton ib:
 					return $"button{Named(ib)}{State(ib)}";
 				case Layout<View> layout when InnerButton(layout) is Button inner:

@@ -47,7 +47,7 @@ namespace JustTranslate.Tests
             MainLoop.Run(() => _model.SourceText = "Bonjour mon ami.");
             AppFixture.Run("click Translate");
             Becomes(() => _model.TargetText, "Hallo mein Freund.");
-            MainLoop.Run(() => _model.SwitchCommand.Execute(null));
+            AppFixture.Run("click fa-refresh");
             Assert.Equal("Hallo mein Freund.", _model.SourceText);
             Assert.Equal("Bonjour mon ami.", _model.TargetText);
             Assert.Equal(("de", "en"), (_model.SourceLanguage, _model.TargetLanguage));

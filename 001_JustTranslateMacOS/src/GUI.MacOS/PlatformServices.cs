@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -77,26 +76,10 @@ namespace GUI.MacOS
         public void PlatformOpenSettings() => Device.OpenUri(new Uri("x-apple.systempreferences:"));
     }
 
-    /// <summary>The installed font families (fontconfig's list on this machine).</summary>
+    /// <summary>The installed font families.</summary>
     public class FontManagerImplementation : IFontManager
     {
-        public IEnumerable<string> AvailableFonts
-        {
-            get
-            {
-                try
-                {
-                    var fcList = Process.Start(new ProcessStartInfo("fc-list", ": family") { RedirectStandardOutput = true, UseShellExecute = false });
-                    var families = fcList.StandardOutput.ReadToEnd().Split('\n').Select(l => l.Split(',')[0].Trim()).Where(f => f.Length > 0);
-                    fcList.WaitForExit();
-                    return families.Distinct().OrderBy(f => f).ToList();
-                }
-                catch (Exception)
-                {
-                    return new List<string>();
-                }
-            }
-        }
+        public IEnumerable<string> AvailableFonts => NSFontManager.SharedFontManager.AvailableFontFamilies;
     }
 
     public class WindowSupportImplementation : IWindowSupport
