@@ -19,9 +19,6 @@ namespace JustTranslate.Tests
 
         public List<string> StartLog { get; } = new List<string>();
 
-        /// <summary>The editors' languages right after the start.</summary>
-        public (string Source, string Target) StartLanguages { get; }
-
         /// <summary>The web services' stand-in, where the test settings point the proxy variables.</summary>
         public static void StartServices() =>
             Stubs.Services.StandIn.Start(new Uri(Environment.GetEnvironmentVariable("HTTPS_PROXY")).Port, Environment.GetEnvironmentVariable("SSL_CERT_FILE"));
@@ -44,8 +41,6 @@ namespace JustTranslate.Tests
             StartLog.AddRange(Run("click Continue"));
             StartLog.AddRange(WaitFor("\"Translate\" #translate_button (enabled)"));
             MainLoop.RunUntil(() => ViewModels.Preferences.Current.Sessions > 0, TimeSpan.FromSeconds(5));
-            var model = Views.AppShell.Current.WorkBenchModel;
-            StartLanguages = (model.SourceLanguage, model.TargetLanguage);
         }
 
         /// <summary>Runs host commands and returns what they printed.</summary>

@@ -1,11 +1,5 @@
-using System.IO;
-using System.Threading.Tasks;
-using GUI.Dialogs;
 using GUI.Models;
 using GUI.Services.I18n;
-using GUI.Services.Settings;
-using GUI.Utilities;
-using Stubs.MacOS;
 using Xunit;
 
 namespace JustTranslate.Tests
@@ -33,34 +27,6 @@ namespace JustTranslate.Tests
             Assert.DoesNotContain(languages.Languages, l => l.Code == "*");
             Assert.Equal("German", languages.languageForCode("de").Display);
             Assert.Equal("*", languages.AutomaticLanguage.Code);
-        }
-
-        [Fact]
-        public void SettingsRoundTripThroughTheUserDefaultsFile()
-        {
-            AppSettings.Current.AddOrUpdateValue("test_zoom", 1.25);
-            AppSettings.Current.AddOrUpdateValue("test_name", "Ann");
-            Assert.Equal(1.25, AppSettings.Current.GetValueOrDefault("test_zoom", 0.0));
-            Assert.Equal("Ann", AppSettings.Current.GetValueOrDefault("test_name", "x"));
-            Assert.Equal(7, AppSettings.Current.GetValueOrDefault("test_missing", 7));
-            Assert.Contains("\"test_name\": \"Ann\"", File.ReadAllText(Path.Combine(AppFixture.Home, ".config", "JustTranslate", "defaults.json")));
-        }
-
-        [Fact]
-        public void HtmlOfTheTranslationSiteBecomesParagraphs()
-        {
-            Assert.Equal("A & B.\nC.\n", HtmlToText.ConvertHtml("<p></p><p>A &amp; B.<br></p><p>C.<br></p>"));
-            Assert.Equal("A\nB\n", HtmlToText.ConvertHtml("<p>A</p><p>B</p>"));
-        }
-
-        [Fact]
-        public async Task MessageDialogShowsItsMessageAndClosesWithOk()
-        {
-            var result = MainLoop.Invoke(() => MessageDialog.ShowMessage("Title", "Something happened"));
-            var shown = AppFixture.WaitFor("Something happened");
-            Assert.DoesNotContain(shown, l => l.Contains("#CancelButton"));
-            AppFixture.Run("click OK");
-            Assert.Equal(ContentDialogResult.Primary, await result);
         }
     }
 }

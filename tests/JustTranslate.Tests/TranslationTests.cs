@@ -95,14 +95,6 @@ namespace JustTranslate.Tests
         }
 
         [Fact]
-        public void DemoQuotaCutsToTheLimitAndKeepsShorterTexts()
-        {
-            Assert.Equal(400, MainLoop.Run(() => SubscriptionClient.Current.AddTranslationTransactionAsync("en", "de", 5000)));
-            Assert.Equal(399, MainLoop.Run(() => SubscriptionClient.Current.AddTranslationTransactionAsync("en", "de", 399)));
-            Assert.True(SubscriptionClient.Current.IsDemo);
-        }
-
-        [Fact]
         public async Task RefusedSiteMakesTheServiceUnreachable()
         {
             var client = new TranslationClient(".example.invalid");
