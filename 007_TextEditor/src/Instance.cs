@@ -51,16 +51,25 @@ namespace TextEditor
             }
             set
             {
-                _editorInitialized = value;
-                if (EditorPage != null)
+                // Under the lock either OnInitialized has run and the command runs here, or
+                // OnInitialized runs it later; never both, and the page is never waited for.
+                bool initialized;
+                lock (initializedLock)
                 {
-                    _editorInitialized.Execute(EditorPage);
+                    _editorInitialized = value;
+                    initialized = _initialized;
+                }
+                if (initialized)
+                {
+                    value.Execute(EditorPage);
                 }
             }
 
         }
 
         private ICommand _editorInitialized;
+        private readonly object initializedLock = new object();
+        private bool _initialized;
 
         public string PrinterPage
         {
@@ -201,7 +210,8 @@ namespace TextEditor
             
             // deal with closing script tag
             str = str.Replace("</script>", "<\\/script>");
-            str = "\n//<![CDATA[\n"+str.Replace("]]>", "]]]]><![CDATA[>")+ "\n//]]>\n";
+            // In an HTML page the markers are only comments, so the code between them stays as it is.
+            str = "\n//<![CDATA[\n"+str+ "\n//]]>\n";
             return str;
         }
        
@@ -232,13 +242,15 @@ namespace TextEditor
 
         private string MakeStyleTag(Stream dataStream)
         {
-            var code = new StreamReader(dataStream).ReadToEnd();
+            string code;
+            using (var reader = new StreamReader(dataStream)) code = reader.ReadToEnd();
             return ($@"<style>{code}</style>");
         }
 
         private string MakeSriptTag(Stream dataStream)
         {
-            var code = new StreamReader(dataStream).ReadToEnd();
+            string code;
+            using (var reader = new StreamReader(dataStream)) code = reader.ReadToEnd();
             code = MakeCData(code);
             return ($@"<script type=""text/javascript"" charset =""utf-8"">{code}</script>");
         }
@@ -305,9 +317,15 @@ namespace TextEditor
                 InitializedEvent(this, EventArgs.Empty);
             }
 
-            if (_editorInitialized != null)
+            ICommand editorInitialized;
+            lock (initializedLock)
             {
-                _editorInitialized.Execute(EditorPage);
+                _initialized = true;
+                editorInitialized = _editorInitialized;
+            }
+            if (editorInitialized != null)
+            {
+                editorInitialized.Execute(EditorPage);
             }
         }
         static Lazy<Instance> _instance = new Lazy<Instance>(() =>

@@ -137,7 +137,7 @@ namespace TextEditor
                                  break;
                              }
                          }
-                         _documentBuilder.Append(line.Remove(0, c));
+                         _documentBuilder.Append(WebUtility.HtmlEncode(line.Remove(0, c)));
                          
                          _documentBuilder.AppendLine("</div>");
                      }

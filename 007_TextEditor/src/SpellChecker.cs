@@ -76,6 +76,8 @@ namespace TextEditor
 							var dictionaryOpenstream = await dictionaryFile.OpenAsync (FileAccess.Read);
 							var affixOpenStrem = await affixFile.OpenAsync (FileAccess.Read);
 							WordList = WordList.CreateFromStreams (dictionaryOpenstream, affixOpenStrem);
+							dictionaryOpenstream.Dispose ();
+							affixOpenStrem.Dispose ();
 							dictionaryOpenstream = null;
 							dictionaryFile = null;
 							affixFile = null;
@@ -102,7 +104,7 @@ namespace TextEditor
 		
 			if (WordList != null) {
 				IFolder localFolder = new LocalRootFolder ();
-				localFolder = await localFolder.CreateFolderAsync (IsoCode, CreationCollisionOption.OpenIfExists);
+				localFolder = await localFolder.CreateFolderAsync (isoCode, CreationCollisionOption.OpenIfExists);
 				var existResult = await localFolder.CheckExistsAsync ("wordlist.txt");
 
 				if (existResult == ExistenceCheckResult.FileExists) {
@@ -143,16 +145,20 @@ namespace TextEditor
 			if (WordList != null) {
 				// Split also returns the captured space or tab as its own element, and the
 				// whitespace check drops it. For example, "Hi, there!" yields "Hi", " ", "there!".
+				// Words are trimmed and checked against the ignore list as in MisspelledSection.
 				foreach (var word in Regex.Split (utf8String, @"[^\p{L}]*(\p{Z}|\t)[^\p{L}]*", RegexOptions.IgnorePatternWhitespace)) {
-					if (!string.IsNullOrWhiteSpace (word)) {
-						if (!WordList.Check (word)) {
+					String pureWord = PureWord (word);
+					if (!string.IsNullOrWhiteSpace (pureWord) && !IgnoreList.Contains (pureWord)) {
+						if (!WordList.Check (pureWord)) {
 							var indices = new int[2];
-							indices [0] = utf8String.IndexOf (word, prevIdx); 
-							indices [1] = indices [0] + word.Length;
+							indices [0] = utf8String.IndexOf (pureWord, prevIdx); 
+							indices [1] = indices [0] + pureWord.Length;
 							result.Positions.Add (indices);
 							errors++;
+							prevIdx = indices [0] - word.IndexOf (pureWord);
 						}
 					}
+					prevIdx += word.Length;
 				}
 			}
 			result.Errors = errors;
@@ -198,7 +204,9 @@ namespace TextEditor
 									indices [1] = indices [0] + pureWord.Length; //<-end index in text
 									jsonParagraph.Positions.Add (indices);
 									errors++;
-									prevIdx = indices[0];
+									// Back to the start of the untrimmed word, so the length added
+									// below ends right after it.
+									prevIdx = indices[0] - word.IndexOf (pureWord);
 								}
 							}
 						}
@@ -234,14 +242,14 @@ namespace TextEditor
 			if (!string.IsNullOrWhiteSpace (utf8String)) {
 				var pureWord = PureWord (utf8String);
 				if (!string.IsNullOrWhiteSpace (pureWord)) {	
-					// Duplicates are not filtered. The whole list is written again from the start
-					// of the file.
+					// Duplicates are not filtered. The whole list is written again into an emptied
+					// file.
 					IgnoreList.Add (pureWord);
 
 					IFolder localFolder = new LocalRootFolder ();
 					localFolder = await localFolder.CreateFolderAsync (IsoCode, CreationCollisionOption.OpenIfExists);
 
-					IFile file = await localFolder.CreateFileAsync ("wordlist.txt", CreationCollisionOption.OpenIfExists);
+					IFile file = await localFolder.CreateFileAsync ("wordlist.txt", CreationCollisionOption.ReplaceExisting);
 
 					using (var ioStream = file.Open (FileAccess.ReadAndWrite)) {
 						using (var writer = new StreamWriter (ioStream)) {

@@ -10,11 +10,12 @@ namespace TextEditor
     public class TextEditorModel
     {
         public string Text {
+            // Taken under updateLock, as the document-change callbacks edit Lines on pool threads.
             get {
-                return GetLinesOfText();
+                lock (updateLock) return GetLinesOfText();
             }
             set {
-                SetLinesOfText(value);
+                lock (updateLock) SetLinesOfText(value);
             }
         }
         public List<string> Lines { get; set; }

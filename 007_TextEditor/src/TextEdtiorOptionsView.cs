@@ -222,7 +222,8 @@ namespace TextEditor
 			var factors = zoomFactors;
 			// A zoom of 1.25 gives 125, found at index 4. A zoom of 1.5 gives 150, which is not
 			// listed, so it is inserted in sorted order into a copy. zoomFactors stays unchanged,
-			// so at most one extra entry is shown.
+			// so at most one extra entry is shown. A listed zoom is selected by its entry in the
+			// items shown, which may hold that extra entry.
 			var value = (int)Math.Round (Zoom * 100);
 			var index = Array.IndexOf (zoomFactors, value);
 
@@ -239,7 +240,7 @@ namespace TextEditor
 				this.ZoomPicker.ItemsSource = zoomItems;
 				this.ZoomPicker.SelectedIndex = zoomItems.IndexOf ($"{value,3} %");
 			} else {
-				this.ZoomPicker.SelectedIndex = index;
+				this.ZoomPicker.SelectedIndex = this.ZoomPicker.Items.IndexOf ($"{value,3} %");
 			}
 		}
 	}

@@ -56,6 +56,17 @@ namespace JustTranslate.Tests
         }
 
         [Fact]
+        public void ZoomPickedInTheOptionsAfterAnUnlistedZoomIsKept()
+        {
+            AppFixture.Run("menu menu_view_actual_size", "menu menu_view_zoom_in", "menu menu_view_zoom_in", "click Options");
+            Assert.Contains(AppFixture.WaitFor("#ZoomPicker"), l => l.Contains("#ZoomPicker: \"150 %\""));
+            AppFixture.Run("pick ZoomPicker 200 %", "click OK");
+            Assert.True(MainLoop.RunUntil(() => _model.ZoomFactor == 2.0, TimeSpan.FromSeconds(5)));
+            AppFixture.Run("menu menu_view_actual_size");
+            MainLoop.Run(() => _model.SaveData());
+        }
+
+        [Fact]
         public void FullScreenTogglesTheWindowAndTheItemsTitle()
         {
             NSMenuItem Item() => MainLoop.Invoke(() => NSApplication.SharedApplication.MainMenu.FindItemByIdentifier("menu_view_fullscreen"));

@@ -347,12 +347,12 @@ namespace TextEditor2
 
 		public void ReplaceRange(string replacement, int startline, int startColumn, int endline, int endColumn)
 		{
-			CallDelegate("replaceRange", new object[] { startline, startColumn, endline, endColumn });
+			CallDelegate("replaceRange", new object[] { replacement, startline, startColumn, endline, endColumn });
 		}
 
 		public async Task<string> GetLineAsync(int n)
 		{
-			var ret = await CallDelegateAsync("getRange", new object[] { n });
+			var ret = await CallDelegateAsync("getRange", new object[] { n, 0, n, int.MaxValue });
 			return ret;
 		}
 
