@@ -607,7 +607,8 @@ namespace JustTranslate.MacOS
         [Export("application:openFile:")]
         public override bool OpenFile (NSApplication sender, string filename)
         {
-            VisualElement      destVisualElement = NSViewExtensions.FindVisualElement (NSApplication.SharedApplication.KeyWindow.FirstResponder);
+            // Before any window is key, the application's page takes the request.
+            VisualElement      destVisualElement = NSViewExtensions.FindVisualElement (NSApplication.SharedApplication.KeyWindow?.FirstResponder);
             IFileMenuController   fileController   = destVisualElement.GetFileController();
 
             if (fileController != null)
