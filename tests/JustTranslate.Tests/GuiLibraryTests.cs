@@ -1,5 +1,8 @@
+using System.Collections.Generic;
+using GUI.Controls;
 using GUI.Models;
 using GUI.Services.I18n;
+using Stubs.MacOS;
 using Xunit;
 
 namespace JustTranslate.Tests
@@ -27,6 +30,27 @@ namespace JustTranslate.Tests
             Assert.DoesNotContain(languages.Languages, l => l.Code == "*");
             Assert.Equal("German", languages.languageForCode("de").Display);
             Assert.Equal("*", languages.AutomaticLanguage.Code);
+        }
+
+        [Fact]
+        public void LanguagePickerKeepsCodeSelectionAndLanguageInStep()
+        {
+            MainLoop.Run(() =>
+            {
+                var picker = new LanguagePicker();
+                var changed = new List<string>();
+                picker.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                picker.LanguageCode = "de";
+                Assert.Equal("German", ((LanguageModel.Language)picker.SelectedItem).Display);
+                picker.SelectedIndex = 0;
+                Assert.Same(picker.SelectedItem, picker.SelectedLanguage);
+                Assert.Equal(picker.SelectedLanguage.Code, picker.LanguageCode);
+                picker.LanguageCode = "xx";
+                Assert.Null(picker.SelectedItem);
+                Assert.Equal("xx", picker.LanguageCode);
+                Assert.Contains("LanguageCode", changed);
+                Assert.Contains("SelectedLanguage", changed);
+            });
         }
     }
 }

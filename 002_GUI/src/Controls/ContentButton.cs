@@ -199,8 +199,7 @@ namespace GUI.Controls
 			else if (propertyName == CommandParameterProperty.PropertyName)
 				_button.CommandParameter = CommandParameter;
 
-			else
-				base.OnPropertyChanged(propertyName);
+			base.OnPropertyChanged(propertyName);
 		}
 
 		public void OnBorderColorPropertyChanged(Color oldValue, Color newValue)

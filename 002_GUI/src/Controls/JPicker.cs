@@ -155,7 +155,7 @@ namespace GUI.Controls
             }
             else if (TextColorProperty.PropertyName == propertyName)
             {
-                HoverTextColor = TextColor;
+                HoverTextColor = base.TextColor;
             }
 
             // Runs after the hover values are updated, so base handling sees them already changed.

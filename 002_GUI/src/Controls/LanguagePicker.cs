@@ -102,7 +102,8 @@ namespace GUI.Controls
         /// <param name="propertyName">Property name.</param>
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            // A new LanguageCode selects the item whose Code matches it.
+            // A new LanguageCode selects the item whose Code matches it, or nothing when no item
+            // matches.
             if (propertyName == LanguageCodeProperty.PropertyName)
             {
                 LanguageModel.Language actualLanguage = null;
@@ -112,11 +113,14 @@ namespace GUI.Controls
                     if (actualLanguage != null && actualLanguage.Code == LanguageCode)
                         break;
                 }
+                if (actualLanguage?.Code != LanguageCode)
+                    actualLanguage = null;
 
                 // The inequality check stops a loop. Setting SelectedItem re-enters this method
                 // and writes LanguageCode again, so it is only assigned when it differs.
                 if (SelectedItem != actualLanguage)
                     SelectedItem = actualLanguage;
+                base.OnPropertyChanged(propertyName);
             }
             else if (propertyName == SelectedLanguageProperty.PropertyName)
             {
@@ -126,14 +130,17 @@ namespace GUI.Controls
                 {
                     SelectedItem = SelectedLanguage;
                 }
+                base.OnPropertyChanged(propertyName);
             }
             else if (propertyName == SelectedItemProperty.PropertyName)
             {
-                // A null or non-language selection leaves LanguageCode unchanged.
+                // A null or non-language selection leaves LanguageCode and SelectedLanguage
+                // unchanged.
                 var lang = SelectedItem as LanguageModel.Language;
                 if (lang != null)
                 {
                     LanguageCode = lang.Code;
+                    SelectedLanguage = lang;
                 }
                 base.OnPropertyChanged(propertyName);
             }

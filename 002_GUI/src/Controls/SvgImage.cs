@@ -120,7 +120,7 @@ namespace GUI.Controls
 
                 // The rotation is set on the canvas before drawing, so it turns the already scaled
                 // and centred picture.
-                canvas.RotateDegrees(ImageRotation, (float)this.Width / 2, (float)this.Height / 2);
+                canvas.RotateDegrees(ImageRotation, info.Width / 2f, info.Height / 2f);
                 canvas.DrawPicture(_skSvg.Picture, ref matrix);
             }
         }
@@ -198,6 +198,9 @@ namespace GUI.Controls
             {
                 _skSvg.Load(xmlReader);
             }
+
+            // The new picture is drawn on the next paint, which this asks for.
+            Invalidate();
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -36,9 +37,11 @@ namespace GUI.Effects
             if (view == null)
                 return;
 
-            // Every change adds another ImageEffect. Nothing here removes earlier ones, so
-            // repeated changes stack effects.
-            view.Effects.Add(new ImageEffect());
+            // One ImageEffect at most: the earlier one goes, and an empty value adds none.
+            foreach (var effect in view.Effects.OfType<ImageEffect>().ToList())
+                view.Effects.Remove(effect);
+            if (!string.IsNullOrEmpty(newValue as string))
+                view.Effects.Add(new ImageEffect());
         }
 
         public class ImageEffect : RoutingEffect
