@@ -21,12 +21,15 @@ namespace GUI.WPF.Controls
         {
             base.OnElementChanged(e);
 
+            // The handler is detached first, so it is attached once for the current element and
+            // not at all once the element is cleared; Dispose detaches it too.
             if (Control != null)
+                Control.SizeChanged -= OnControlSizeChanged;
+
+            if (Control != null && e.NewElement != null)
             {
                 backgroundColor = e.NewElement.BackgroundColor;
 
-                // The handler is attached each time a new element arrives with a control present
-                // and is never detached here.
                 Control.SizeChanged += OnControlSizeChanged;
 
                 // The shadow is applied once on attach and again on later size or HasShadow
@@ -90,6 +93,14 @@ namespace GUI.WPF.Controls
                     UpdateShadowAsync();
                 }
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && Control != null)
+                Control.SizeChanged -= OnControlSizeChanged;
+
+            base.Dispose(disposing);
         }
     }
 }

@@ -64,8 +64,12 @@ namespace GUI.WPF.Controls
 
         void UpdateFontFamily()
         {
-            // The family name is passed as given, with no pack URI, unlike the icon button.
-            Control.FontFamily = new FontFamily(Element.FontFamily);
+            // The family name is passed as given, with no pack URI, unlike the icon button. The
+            // default null name clears the local value, so the inherited family applies again.
+            if (Element.FontFamily == null)
+                Control.ClearValue(ComboBox.FontFamilyProperty);
+            else
+                Control.FontFamily = new FontFamily(Element.FontFamily);
         }
 
         protected void UpdateTitle()

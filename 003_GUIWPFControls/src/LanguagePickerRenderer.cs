@@ -9,7 +9,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform;
 using Xamarin.Forms.Platform.WPF;
 
-[assembly: ExportRenderer(typeof(Picker), typeof(LanguagePickerRenderer))]
+[assembly: ExportRenderer(typeof(GUI.Controls.LanguagePicker), typeof(LanguagePickerRenderer))]
 
 namespace GUI.WPF.Controls
 {
@@ -34,11 +34,15 @@ namespace GUI.WPF.Controls
                 // template from the start.
                 ApplyDataTemplate();
                 UpdateTitle();
+                // Items are taken directly from the element's source, so each entry must expose
+                // ImageSource and Display. They are set before the index, with the selection
+                // handler off, so the selection the new source clears is not pushed into the
+                // element.
+                Control.SelectionChanged -= OnControlSelectionChanged;
+                Control.ItemsSource = Element.ItemsSource;
+                Control.SelectionChanged += OnControlSelectionChanged;
                 UpdateSelectedIndex();
                 UpdateTextColor();
-                // Items are taken directly from the element's source, so each entry must expose
-                // ImageSource and Display.
-                Control.ItemsSource = Element.ItemsSource;
             }
         }
 

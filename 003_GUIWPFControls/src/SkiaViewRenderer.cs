@@ -19,33 +19,32 @@ namespace GUI.WPF.Controls
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<SkiaView> e)
         {
+            // The old element is detached whether it is cleared or replaced, before the new one is
+            // attached.
+            if (e.OldElement != null)
+            {
+                e.OldElement.Invalidated -= OnInvalidated;
+                e.OldElement.SizeChanged -= OnElementSizeChanged;
+
+                if(Control != null)
+                    Control.PaintSurface -= OnPaintSurface;
+
+            }
             //setup 
             if (e.NewElement != null)
             {
                 if (Control == null)
                 {
                     var canvas = new SKElement();
-                    canvas.PaintSurface += OnPaintSurface;
                     SetNativeControl(canvas);
                 }
+                // Attached for each new element, since detaching the old one removes it.
+                Control.PaintSurface += OnPaintSurface;
 
 
-                // The lambda cannot be unsubscribed, so this size handler stays attached to every
-                // element ever shown.
-                e.NewElement.SizeChanged += (s, a) => SetSize();
+                e.NewElement.SizeChanged += OnElementSizeChanged;
                 SetSize();
-                // Invalidated is detached when the element is cleared, unlike the size handler.
                 e.NewElement.Invalidated += OnInvalidated;
-            }
-            else { 
-                if (e.OldElement != null)
-                {
-                    e.OldElement.Invalidated -= OnInvalidated;
-
-                    if(Control != null)
-                        Control.PaintSurface -= OnPaintSurface;
-
-                }
             }
         }
 
@@ -58,6 +57,11 @@ namespace GUI.WPF.Controls
         void OnInvalidated(object sender, EventArgs e)
         {
             Control?.InvalidateVisual();
+        }
+
+        void OnElementSizeChanged(object sender, EventArgs e)
+        {
+            SetSize();
         }
 
         void SetSize()
