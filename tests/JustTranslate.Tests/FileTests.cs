@@ -71,6 +71,11 @@ namespace JustTranslate.Tests
             AssertShows("Bonjour", "fr", "Hello", "en");
             File.WriteAllText(Path.Combine(_folder, "other.jtd"), File.ReadAllText(path + ".jtd"));
             Assert.Contains(AppFixture.Run("openfile " + Path.Combine(_folder, "other.jtd")), l => l.EndsWith(": not opened"));
+            // A save that fails says so.
+            Directory.Delete(_folder, true);
+            AppFixture.Run("menu menu_file_save");
+            Assert.Contains(AppFixture.WaitFor("page MessageDialog"), l => l.Contains(_folder));
+            AppFixture.Run("click OK");
         }
 
         [Fact]
@@ -106,6 +111,10 @@ namespace JustTranslate.Tests
             Fill("changed", "it", "changed", "fr");
             MainLoop.Run(() => _model.OnAppearing());
             AssertShows("Hello world", "en", "Hallo Welt", "de");
+            // A save that finds the session still being read leaves the saved session as it was.
+            MainLoop.Run(() => { _model.OnAppearing(); _model.OnSleep(); });
+            AppFixture.Run("wait 1");
+            Assert.Contains("\"source\":\"Hello world\"", File.ReadAllText(session));
             MainLoop.Run(() => _model.ActualSize());
         }
 
@@ -113,6 +122,7 @@ namespace JustTranslate.Tests
         public void EditorsSaveAndLoadTextFiles()
         {
             var path = Path.Combine(_folder, "target.txt");
+            File.WriteAllText(path, "An older and longer text");
             WithPanel("click Target/Save", path);
             Assert.Equal("Hallo Welt", File.ReadAllText(path).TrimEnd());
             WithPanel("click Source/Load", path);

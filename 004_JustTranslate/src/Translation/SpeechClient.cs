@@ -117,6 +117,7 @@ namespace JustTranslate.Translation
                         response.Content.CopyTo(target);
                         target.Flush();
                     }
+                    response.Dispose();
                 }
             }
 
@@ -151,10 +152,15 @@ namespace JustTranslate.Translation
 
                             // Checked after the wait, because Stop() releases the wait by setting
                             // the handle. Without this check a cancelled run would start one more
-                            // clip.
+                            // clip. The stopped clip's file goes with it.
                             if (_cts.IsCancellationRequested)
+                            {
+                                if (previous != null)
+                                    await previous.DeleteAsync();
                                 break;
+                            }
 
+                            stream?.Dispose();
                             stream = await current.OpenAsync(FileAccess.Read);
                             _player.Load(stream);
                             _player.Play();
@@ -164,7 +170,16 @@ namespace JustTranslate.Translation
                             // A zero-length response has nothing to play, so its file is removed
                             // at once and the player keeps its current clip.
                             await current.DeleteAsync();
+                            current = null;
                         }
+                    }
+
+                    // With no new clip, the previous one may still be playing: it stays the
+                    // current clip, and is neither deleted here nor left out of the last wait.
+                    if (current == null)
+                    {
+                        current = previous;
+                        previous = null;
                     }
 
                     if (previous != null)
@@ -177,10 +192,12 @@ namespace JustTranslate.Translation
                 }
 
                 // Waits for the last clip to finish before stopping the player and deleting its
-                // file, so playback is not cut short.
+                // file, so playback is not cut short. After Stop() nothing is waited for, as the
+                // stopped player signals no end.
                 if (current != null && stream != null)
                 {
-                    _ewh.WaitOne();
+                    if (!_cts.IsCancellationRequested)
+                        _ewh.WaitOne();
                     _player.Stop();
                     stream.Dispose();
                     await current.DeleteAsync();

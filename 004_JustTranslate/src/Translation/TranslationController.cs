@@ -173,12 +173,13 @@ namespace JustTranslate.Translation
                 }
                 catch (NoInternetAccessException ex)
                 {
-                    // Any other exception is swallowed, so a failed translation leaves the target
-                    // text unchanged and shows no message.
                     ShowInternetAccessError(ex.Message);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // Any other failure leaves the target text unchanged and shows its message.
+                    IndicateTranslationRunning(false);
+                    await MessageDialog.ShowMessage(ex.Message);
                 }
                 finally
                 {
@@ -229,29 +230,35 @@ namespace JustTranslate.Translation
         {
             if (_speechClient == null && !String.IsNullOrWhiteSpace(Model.TargetText))
             {
+                // This run keeps its own client, so a later toggle can stop and replace it.
+                var speechClient = _speechClient = new SpeechClient();
                 try
                 {
-                    _speechClient = new SpeechClient();
                     // A fresh client is cleaned up before it opens its connection.
-                    _speechClient.CleanUp();                    
-                    var connection = await _speechClient.OpenConnectionAsync(Model);
-                    await _speechClient.SpeakAsync(connection);
+                    speechClient.CleanUp();                    
+                    var connection = await speechClient.OpenConnectionAsync(Model);
+                    await speechClient.SpeakAsync(connection);
                 }
                 catch (NoInternetAccessException ex)
                 {
                     ShowInternetAccessError(ex.Message);
                 }
+                catch (OperationCanceledException)
+                {
+                    // Stopped before the speaking began.
+                }
                 finally
                 {
-                    // The reference is always cleared at the end, so the next call starts a new
-                    // client instead of stopping one.
-                    _speechClient = null;
+                    // The reference is cleared at the end unless a newer client has replaced it,
+                    // so the next call starts a new client instead of stopping one.
+                    if (_speechClient == speechClient)
+                        _speechClient = null;
                 }
             }
             else if (_speechClient != null)
             {
-                if (_speechClient.IsSpeaking())
-                    _speechClient.Stop();
+                // Stops it whether it is playing or still fetching the next clip.
+                _speechClient.Stop();
                 _speechClient = null;
             }
         }
@@ -295,8 +302,9 @@ namespace JustTranslate.Translation
                                         Model.SourceModel.TextDocument.InsertText(phrase + " ");
                                     });
                 }
-                catch(Exception)
+                catch(Exception ex)
                 {
+                    MessageDialog.ShowMessage(ex.Message);
                 }
             }
             else

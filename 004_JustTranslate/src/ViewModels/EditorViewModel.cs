@@ -252,10 +252,11 @@ namespace JustTranslate.ViewModels
                 // Ok has escogido fichero:
                 if (file != null)
                 {
-                    // ReadAndWrite may not truncate an existing file, so a shorter text could
-                    // leave old bytes after it.
+                    // ReadAndWrite does not truncate an existing file, so it is emptied first and a
+                    // shorter text leaves no old bytes after it.
                     using (var streamWriter = new StreamWriter(await file.OpenAsync(PCLExt.FileStorage.FileAccess.ReadAndWrite)))
                     {
+                        streamWriter.BaseStream.SetLength(0);
                         // Se guarda todo el doc en un unico fichero:
                         await streamWriter.WriteLineAsync(Text);
                     }

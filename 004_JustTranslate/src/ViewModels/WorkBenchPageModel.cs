@@ -342,9 +342,9 @@ namespace JustTranslate.ViewModels
         {
             IFolder localFolder = new LocalRootFolder();
             IFolder folder = await localFolder.CreateFolderAsync("Documents", CreationCollisionOption.OpenIfExists);
-            // ReplaceExisting empties the session file before the write starts. If the write is
-            // then skipped, the saved session is left empty.
-            IFile file = await folder.CreateFileAsync("session.jtd", CreationCollisionOption.ReplaceExisting);
+            // The file is only emptied by SaveFile as it writes, so a skipped write leaves the
+            // saved session as it was.
+            IFile file = await folder.CreateFileAsync("session.jtd", CreationCollisionOption.OpenIfExists);
             if (file != null)
             {
                 SaveFile(file);
@@ -558,7 +558,10 @@ namespace JustTranslate.ViewModels
                         }
 
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MessageDialog.ShowMessage(ex.Message); // Not await: the flag is released at once
+                    }
                 }
                 finally
                 {
@@ -644,8 +647,8 @@ namespace JustTranslate.ViewModels
 
         public void ZoomIn()
         {
-            // Each step adds or removes 0.25 with no limits. Four zoom-outs from 1.0 reach 0, and
-            // the font size becomes 0.
+            // Each step adds or removes 0.25. Zooming out stops at 0.25, the smallest zoom the
+            // options offer, so the font size never reaches 0.
             _zoomFactor += 0.25;
             SourceModel.FontSize = (double)(_zoomFactor * _fontSize);
             TargetModel.FontSize = (double)(_zoomFactor * _fontSize);
@@ -653,7 +656,7 @@ namespace JustTranslate.ViewModels
 
         public void ZoomOut()
         {
-            _zoomFactor -= 0.25;
+            _zoomFactor = Math.Max(0.25, _zoomFactor - 0.25);
             SourceModel.FontSize = (double)(_zoomFactor * _fontSize);
             TargetModel.FontSize = (double)(_zoomFactor * _fontSize);
         }
