@@ -115,7 +115,7 @@ namespace JustTranslate.Translation
 
             foreach (var paragraph in doc)
             {
-                html += "<p>" + paragraph.Text + "<br></p>";
+                html += "<p>" + WebUtility.HtmlEncode(paragraph.Text) + "<br></p>";
             }
             return html;
         }
