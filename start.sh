@@ -3,7 +3,7 @@
 # commands on standard input, the host's log on standard output, the services' log on standard error.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build -v q -nologo 001_JustTranslateMacOS >&2
+dotnet build -v q -nologo JustTranslate.MacOS >&2
 dotnet build -v q -nologo stubs/Services >&2
 dir=$(mktemp -d)
 dotnet stubs/Services/bin/Debug/net10.0/Stubs.Services.dll --ca "$dir/ca.pem" --subscribers "$dir/subscribers.txt" > "$dir/services.log" < /dev/null &
@@ -13,4 +13,4 @@ until grep -q '^listening' "$dir/services.log"; do sleep 0.1; done
 tail -n +2 -f "$dir/services.log" >&2 & tail=$!
 proxy="http://$(sed -n 's/^listening \([^ ]*\) .*/\1/p' "$dir/services.log")"
 HTTP_PROXY=$proxy HTTPS_PROXY=$proxy NO_PROXY= SSL_CERT_FILE="$dir/ca.pem" \
-  dotnet 001_JustTranslateMacOS/bin/Debug/net10.0/JustTranslate.MacOS.dll
+  dotnet JustTranslate.MacOS/bin/Debug/net10.0/JustTranslate.MacOS.dll
