@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.IO;
 using PCLExt.FileStorage;
 using PCLExt.FileStorage.Folders;
-using Smart.Json;
+using Newtonsoft.Json;
 
 using System.Text;
 using System.Text.RegularExpressions;

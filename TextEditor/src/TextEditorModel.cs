@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Smart.Json;
+using Newtonsoft.Json;
 using System.Text;
 
 namespace TextEditor

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
 using GUI.Interfaces;
-using Smart.Json;
+using Newtonsoft.Json;
 using TextEditor;
 using Xamarin.Forms;
 using GUI.Printing;
@@ -11,7 +11,7 @@ using System.Windows.Input;
 using GUI.Enumerations;
 using GUI.Services;
 using System.Collections.Generic;
-using Smart.Json.Serialization;
+using Newtonsoft.Json.Serialization;
 using WeCantSpell.Hunspell;
 
 namespace TextEditor {

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using GUI.Controls;
 using Newtonsoft.Json.Linq;
-using Smart.Json;
+using Newtonsoft.Json;
 using TinyIoC;
 
 namespace TextEditor
@@ -94,7 +94,7 @@ namespace TextEditor
     }
 
     /// <summary>Serializes property names in snake case, e.g. LineNumber as "line_number".</summary>
-    public class UnderscoreContractResolver : Smart.Json.Serialization.DefaultContractResolver
+    public class UnderscoreContractResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
     {
         protected override string ResolvePropertyName(string propertyName) =>
             string.Concat(propertyName.Select((c, i) => i > 0 && char.IsUpper(c) ? "_" + char.ToLowerInvariant(c) : char.ToLowerInvariant(c).ToString()));

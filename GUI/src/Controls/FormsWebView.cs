@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using GUI.Enumerations;
 using GUI.Events;
-using Smart.Json;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 namespace GUI.Controls

@@ -1,5 +1,5 @@
 using System;
-using Smart.Json;
+using Newtonsoft.Json;
 
 namespace GUI.Events
 {

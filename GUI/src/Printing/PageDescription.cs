@@ -1,4 +1,4 @@
-using Smart.Json;
+using Newtonsoft.Json;
 
 namespace GUI.Printing
 {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using GUI.Services.Settings;
 using GUI.Services.WebAddresses;
-using Smart.Json;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 namespace GUI.Registration

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Smart.Json;
+using Newtonsoft.Json;
 
 
 namespace GUI.Registration

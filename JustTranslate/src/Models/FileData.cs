@@ -1,7 +1,7 @@
 namespace JustTranslate.Models
 {
     using System;
-    using Smart.Json;
+    using Newtonsoft.Json;
 
     public class BaseDataObject : Helpers.ObservableObject
     {

@@ -21,7 +21,7 @@ using JustTranslate.Views;
 using Plugin.Connectivity;
 using Smart.Core;
 using Smart.Forms.UI;
-using Smart.Json;
+using Newtonsoft.Json;
 using FileAccess = PCLExt.FileStorage.FileAccess;
 using Xamarin.Forms;
 
@@ -481,11 +481,11 @@ namespace JustTranslate.ViewModels
                                     }
 
                                     // ex.LineNumber is 1-based, so lines[LineNumber - 1] is the
-                                    // line holding the error. With LineNumber 3 and LinePosition
-                                    // 5, lines 0 and 1 are kept whole, plus the first 4 characters
-                                    // of line 2.
+                                    // line holding the error; ex.LinePosition counts the characters
+                                    // before it. With LineNumber 3 and LinePosition 5, lines 0 and
+                                    // 1 are kept whole, plus the first 5 characters of line 2.
                                     var last = lines[i];
-                                    var end = ex.LinePosition - 1;
+                                    var end = ex.LinePosition;
                                     if (end > 0)
                                     {
                                         clean.Append(last.Substring(0, end));

@@ -10,7 +10,7 @@ using GUI.Controls;
 using GUI.Printing;
 using GUI.Enumerations;
 using System.Runtime.CompilerServices;
-using Smart.Json;
+using Newtonsoft.Json;
  using System.Collections;
 using TinyIoC;
 using WeCantSpell.Hunspell;

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
-using Smart.Json;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 
 namespace GUI.Services.WebAddresses
