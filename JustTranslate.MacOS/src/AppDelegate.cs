@@ -35,7 +35,7 @@ namespace JustTranslate.MacOS
         /// Holds the Enabled state each Edit submenu item had before the menu bar was disabled. It
         /// is null while the menu is enabled, and EnableMainMenu uses it to restore those states.
         /// </summary>
-        private Dictionary<object, bool> IsDisabledDictionary;
+        private Dictionary<object, bool> _savedEnabledStates;
         private NSMenuItem         _fullScreenItem;
         /// <summary>
         /// Name of the distributed notification that macOS posts when the user switches between
@@ -118,8 +118,6 @@ namespace JustTranslate.MacOS
 
             LoadApplication(new App ());
 
-            NSMenu mainMenu = NSApplication.SharedApplication.MainMenu;            
-
             // The base call has to follow LoadApplication, because it presents the loaded
             // application in MainWindow.
             base.DidFinishLaunching(notification);
@@ -137,7 +135,7 @@ namespace JustTranslate.MacOS
 
             // Theme changes are broadcast through the distributed notification center, not the
             // local one. The observer calls back through modeSelector.
-            NSDistributedNotificationCenter.GetDefaultCenter().AddObserver (this, modeSelector, (string)themeKeyString, null);
+            NSDistributedNotificationCenter.GetDefaultCenter().AddObserver (this, modeSelector, themeKeyString, null);
             // The notification only fires on a change, so the current appearance is applied once
             // here. A null argument is fine because the method never reads it.
             ThemeChanged (null);
@@ -242,7 +240,7 @@ namespace JustTranslate.MacOS
             {
                 // Disabling starts a fresh snapshot. Only items whose Identifier is not one of the
                 // clipboard or selection IDs are recorded.
-                IsDisabledDictionary = new Dictionary<object, bool> ();
+                _savedEnabledStates = new Dictionary<object, bool> ();
             }
 
             NSMenu mainMenu                                     = NSApplication.SharedApplication.MainMenu;
@@ -277,14 +275,14 @@ namespace JustTranslate.MacOS
                                 // The item's state is recorded before it is switched off, so
                                 // enabling later returns it to what it was, not simply to true.
                                 // Add throws if the same item is met twice within one pass.
-                                IsDisabledDictionary.Add (curSubMenu, curSubMenu.Enabled);
+                                _savedEnabledStates.Add (curSubMenu, curSubMenu.Enabled);
                                 curSubMenu.Enabled                 = isEnabled;
                             }
-                            else if (IsDisabledDictionary != null)
+                            else if (_savedEnabledStates != null)
                             {
                                 // The indexer throws if an item was added to the Edit menu after
                                 // the snapshot was taken.
-                                curSubMenu.Enabled                 = IsDisabledDictionary [curSubMenu];
+                                curSubMenu.Enabled                 = _savedEnabledStates [curSubMenu];
                             }
                         }
                     }
@@ -295,7 +293,7 @@ namespace JustTranslate.MacOS
             {
                 // Clearing the snapshot marks the menu as enabled, so a later enable call restores
                 // nothing.
-                IsDisabledDictionary                                = null;
+                _savedEnabledStates                                 = null;
             }
         }
 
@@ -367,7 +365,7 @@ namespace JustTranslate.MacOS
             // The plain-string pasteboard type is read. The text is passed under the key
             // "SourceText" with the request name "PasteSourceText".
             parameters.Add ("SourceText",pboard.GetStringForType ("NSStringPboardType"));
-            ((IServiceController)shell).SendServiceRequest ("PasteSourceText",parameters);
+            shell.SendServiceRequest ("PasteSourceText",parameters);
             // A null error tells the Services system the request succeeded.
             error = null;
         }
@@ -592,8 +590,8 @@ namespace JustTranslate.MacOS
 
             mainModelFileMenu.AddItem      (NSMenuItem.SeparatorItem);
 
-            var newPageMenuItem            = new NSMenuItem ("Page Setup...",new Selector("pageSetupAction:"),"P");
-            mainModelFileMenu.AddItem      (newPageMenuItem);
+            var pageSetupMenuItem          = new NSMenuItem ("Page Setup...",new Selector("pageSetupAction:"),"P");
+            mainModelFileMenu.AddItem      (pageSetupMenuItem);
 
             var printMenuItem              = new NSMenuItem ("Print...",new Selector("printAction:"),"p");
             mainModelFileMenu.AddItem      (printMenuItem);

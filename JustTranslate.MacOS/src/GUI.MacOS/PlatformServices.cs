@@ -99,7 +99,7 @@ namespace GUI.MacOS
 
         static IFile Picked(NSSavePanel panel, nint response)
         {
-            if (response != (nint)(long)NSModalResponse.OK || panel.Url == null)
+            if (response != (nint)NSModalResponse.OK || panel.Url == null)
                 return null;
             NSDocumentController.SharedDocumentController.NoteNewRecentDocumentURL(panel.Url);
             return new MacFileImplementation(panel.Url);
