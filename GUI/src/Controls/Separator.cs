@@ -75,10 +75,10 @@ namespace GUI.Controls
 			}
 
 			Color myBackgroundColor = this.BackgroundColor;
-			SKColor myBackgroundColor2 = SKColor.Empty;
+			SKColor mySkBackgroundColor = SKColor.Empty;
 			if (myBackgroundColor != Color.Default)
 			{
-				myBackgroundColor2 = new SKColor(
+				mySkBackgroundColor = new SKColor(
 					(byte)(myBackgroundColor.R * 255),
 					(byte)(myBackgroundColor.G * 255),
 					(byte)(myBackgroundColor.B * 255),
@@ -86,7 +86,7 @@ namespace GUI.Controls
 				);
 			}
 
-			myCanvas.Clear(myBackgroundColor2);
+			myCanvas.Clear(mySkBackgroundColor);
 
 
 			// Zero-sized surfaces are only cleared, not drawn on.

@@ -115,8 +115,8 @@ namespace GUI.Controls
                 // This shifts by half the size difference. When the picture is smaller, the shift
                 // is positive. In the example, (100 - 200) / 2 = -50, so the picture moves 50
                 // right.
-                matrix.TransX -= (float)(newRect.Width - info.Width) / 2;
-                matrix.TransY -= (float)(newRect.Height - info.Height) / 2;
+                matrix.TransX -= (newRect.Width - info.Width) / 2;
+                matrix.TransY -= (newRect.Height - info.Height) / 2;
 
                 // The rotation is set on the canvas before drawing, so it turns the already scaled
                 // and centred picture.

@@ -1,6 +1,7 @@
 using System;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using GUI.Controls;
 using GUI.Services;
@@ -14,7 +15,7 @@ using GUI;
 
 namespace GUI.Dialogs 
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class HelpDialog : ContentDialog {
 		
 		/// <summary>
@@ -47,7 +48,7 @@ namespace GUI.Dialogs
 		{
 			string path;
 			// On Android the help pages sit under "Help/" rather than "Assets/Help/".
-			if (Device.RuntimePlatform != "Android")
+			if (Device.RuntimePlatform != Device.Android)
 			{
 				path = string.Format("Assets/Help/{0}/index.html", lang);
 			} else

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using GUI.Services;
 using GUI.Services.AppInfo;
@@ -9,7 +10,7 @@ using GUI.Services.I18n;
 
 namespace GUI.Dialogs 
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MessageDialog : ContentDialog 
 	{
         /// <summary>

@@ -57,8 +57,8 @@ namespace GUI.Layouts
                 return AspectRatio.Auto;
             // Invariant culture with NumberStyles.Number: "1.5" gives 1.5, and "1,000" gives 1000.
             // A negative number parses here but then throws in the constructor.
-            if (double.TryParse(str, NumberStyles.Number, (IFormatProvider)CultureInfo.InvariantCulture, out double num))
-                return new AspectRatio(num);
+            if (double.TryParse(str, NumberStyles.Number, CultureInfo.InvariantCulture, out double value))
+                return new AspectRatio(value);
             throw new FormatException("AspectRatio must be Auto or numeric");
         }
     }

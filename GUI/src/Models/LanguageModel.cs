@@ -168,10 +168,9 @@ namespace GUI.Models
 				new Language(instance.GetLocalizeAppString("Language_Zulu", "Zulu"), "zu", "zu.png")
 			};
 
-			LanguageComp LanguageNameComparer = new LanguageComp();
 			// Sorts by the localized Name, so the order follows the current translation rather
 			// than the code.
-			languages.Sort(LanguageNameComparer);
+			languages.Sort(new LanguageComp());
 
 			// Languages holds the sorted list without AutomaticLanguage.
 			Languages = languages;

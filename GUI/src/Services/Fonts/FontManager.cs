@@ -8,7 +8,7 @@ namespace GUI.Services.Fonts
     public class FontManager
     {
         /// <summary>
-        /// Not referenced by any member shown here.
+        /// Not referenced by any member of this class.
         /// </summary>
         const short InitialSize = 24;
 
@@ -181,7 +181,7 @@ namespace GUI.Services.Fonts
             {
                 // Convert.ToInt32 throws FormatException on non-numeric text; that exception is
                 // not caught here.
-                key = string.Format("{0:00000}", (Convert.ToInt32(fontSize)));
+                key = string.Format("{0:00000}", Convert.ToInt32(fontSize));
             }
             try
             {
@@ -240,9 +240,7 @@ namespace GUI.Services.Fonts
                 fontSizes = new SortedDictionary<string, FontSize>();
                 foreach (var n in names)
                 {     
-                    var fs = new FontSize(n);
-
-                    fontSizes.Add(string.Format("{0:00000}", n), fs);
+                    fontSizes.Add(string.Format("{0:00000}", n), new FontSize(n));
                 }
             }
             return new List<FontSize>(fontSizes.Values);

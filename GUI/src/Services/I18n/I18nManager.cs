@@ -100,7 +100,7 @@ namespace GUI.Services.I18n
 
             try
             {
-                var assemblyName = type.GetTypeInfo().Assembly.GetManifestResourceNames();
+                var resourceNames = type.GetTypeInfo().Assembly.GetManifestResourceNames();
                 var assemblyRef = type.GetTypeInfo().Assembly.GetName();
 
                 // A missing resource set or assembly throws here; the empty catch lets the finally
