@@ -4,7 +4,7 @@ using System.Windows.Media;
 using GUI.WPF.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.WPF;
-using IconButton = GUI.Buttons.IconButton;
+using IconButton = GUI.Controls.IconButton;
 
 [assembly: ExportRenderer(typeof(IconButton), typeof(IconButtonRenderer))]
 

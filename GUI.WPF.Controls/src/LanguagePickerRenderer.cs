@@ -49,7 +49,7 @@ namespace GUI.WPF.Controls
         protected void ApplyDataTemplate()
         {
             string xamlTemplate = @"<DataTemplate xmlns:conv=""clr-namespace:GUI.WPF.Converter;assembly=lorretix.Components.GUI.WPF"" > <DataTemplate.Resources><conv:AssetPathToUriConverter x:Key=""AssetPathToUriConverter""/></DataTemplate.Resources><WrapPanel Margin=""0 1 0 1"" ><Image Width=""24"" Height=""24"" Source=""{Binding ImageSource, Converter={StaticResource AssetPathToUriConverter}}"" Stretch=""Fill"" VerticalAlignment=""Center"" HorizontalAlignment=""Center"" Margin=""0,0,5,0""></Image> <Label Content=""{Binding Display}"" Foreground=""{TemplateBinding ComboBox.Foreground}"" VerticalAlignment=""Center"" HorizontalAlignment=""Center""/> </WrapPanel></DataTemplate>";
-            var context = new System.Windows.Markup.ParserContext();
+            var context = new ParserContext();
             // The empty type mapper with explicit default and x namespaces lets the inline string
             // parse without a page context.
             context.XamlTypeMapper = new XamlTypeMapper(new string[0]);

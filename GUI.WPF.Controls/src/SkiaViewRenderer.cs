@@ -35,8 +35,7 @@ namespace GUI.WPF.Controls
             {
                 if (Control == null)
                 {
-                    var canvas = new SKElement();
-                    SetNativeControl(canvas);
+                    SetNativeControl(new SKElement());
                 }
                 // Attached for each new element, since detaching the old one removes it.
                 Control.PaintSurface += OnPaintSurface;
