@@ -104,22 +104,22 @@ namespace TextEditor
             Task.Run(() =>
             {
                 var assembly = GetType().GetTypeInfo().Assembly;
-                 var stream1 = assembly.GetManifestResourceStream("TextEditor.Assets.printheader.html");
-                 var html1 = "";
-                 using (var reader = new StreamReader(stream1))
+                 var headerStream = assembly.GetManifestResourceStream("TextEditor.Assets.printheader.html");
+                 var header = "";
+                 using (var reader = new StreamReader(headerStream))
                  {
-                     html1 = reader.ReadToEnd();
+                     header = reader.ReadToEnd();
                  }
 
-                 var stream5 = assembly.GetManifestResourceStream("TextEditor.Assets.printbody.html");
-                 var html5 = "";
-                 using (var reader = new StreamReader(stream5))
+                 var bodyStream = assembly.GetManifestResourceStream("TextEditor.Assets.printbody.html");
+                 var body = "";
+                 using (var reader = new StreamReader(bodyStream))
                  {
-                     html5 = reader.ReadToEnd();
+                     body = reader.ReadToEnd();
                  }
 
                  var html = new StringBuilder();
-                 html.AppendLine(html1);
+                 html.AppendLine(header);
                  html.AppendLine(GetScriptAsset("TextEditor.Assets.jquery-3.3.1.min.js"));
                  html.AppendLine(GetScriptAsset("TextEditor.Assets.jspdf.debug.js"));
                  html.AppendLine(GetStyleAsset("TextEditor.Assets.fontawesome-webfonts.css"));
@@ -132,7 +132,7 @@ namespace TextEditor
                  {
                      AddStyles(html, archive);
                  }
-                 html.Append(html5);
+                 html.Append(body);
 
                  PrinterCompletionSource.SetResult(html.ToString());
              });
@@ -145,21 +145,21 @@ namespace TextEditor
              {
                  
                  var assembly = GetType().GetTypeInfo().Assembly;
-                 var stream1 = assembly.GetManifestResourceStream("TextEditor.Assets.header.html");
-                 var html1 = "";
-                 using (var reader = new StreamReader(stream1)) {
-                     html1 = reader.ReadToEnd();
+                 var headerStream = assembly.GetManifestResourceStream("TextEditor.Assets.header.html");
+                 var header = "";
+                 using (var reader = new StreamReader(headerStream)) {
+                     header = reader.ReadToEnd();
                  }
 
-                 var stream5 = assembly.GetManifestResourceStream("TextEditor.Assets.body.html");
-                 var html5 = "";
-                 using (var reader = new StreamReader(stream5))
+                 var bodyStream = assembly.GetManifestResourceStream("TextEditor.Assets.body.html");
+                 var body = "";
+                 using (var reader = new StreamReader(bodyStream))
                  {
-                     html5 = reader.ReadToEnd();
+                     body = reader.ReadToEnd();
                  }
                  
                  var html = new StringBuilder();
-                 html.AppendLine(html1);
+                 html.AppendLine(header);
                  html.AppendLine(GetScriptAsset("TextEditor.Assets.jquery-3.3.1.min.js"));
                  html.AppendLine(GetScriptAsset("TextEditor.Assets.ember.min.js"));
                  html.AppendLine(GetScriptAsset("TextEditor.Assets.xamarin-interop.js"));
@@ -184,7 +184,7 @@ namespace TextEditor
                  }
 
 
-                 html.Append(html5);
+                 html.Append(body);
 
                  EditorCompletionSource.SetResult(html.ToString());
                  OnInitialized();
@@ -195,13 +195,13 @@ namespace TextEditor
         { 
             var assembly = GetType().GetTypeInfo().Assembly;
             var stream = assembly.GetManifestResourceStream(script);
-            return MakeSriptTag(stream);
+            return MakeScriptTag(stream);
         }
 
-        string GetStyleAsset(string script)
+        string GetStyleAsset(string style)
         {
             var assembly = GetType().GetTypeInfo().Assembly;
-            var stream = assembly.GetManifestResourceStream(script);
+            var stream = assembly.GetManifestResourceStream(style);
             return MakeStyleTag(stream);
         }
 
@@ -247,7 +247,7 @@ namespace TextEditor
             return ($@"<style>{code}</style>");
         }
 
-        private string MakeSriptTag(Stream dataStream)
+        private string MakeScriptTag(Stream dataStream)
         {
             string code;
             using (var reader = new StreamReader(dataStream)) code = reader.ReadToEnd();
@@ -262,7 +262,7 @@ namespace TextEditor
                 if (entry.Name.Equals("codemirror.js"))
                 {
                     var stream = entry.Open();
-                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                    stringBuilder.AppendLine(MakeScriptTag(stream));
                     break;
                 }
                 
@@ -278,7 +278,7 @@ namespace TextEditor
                 if (name.StartsWith("test/") && entry.Name.EndsWith(".js"))
                 {
                     var stream = entry.Open();
-                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                    stringBuilder.AppendLine(MakeScriptTag(stream));
                 }
             }
         }
@@ -291,7 +291,7 @@ namespace TextEditor
                 if (name.StartsWith("mode/") && entry.Name.EndsWith(".js"))
                 {
                     var stream = entry.Open();
-                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                    stringBuilder.AppendLine(MakeScriptTag(stream));
                 }
             }
         }
@@ -304,7 +304,7 @@ namespace TextEditor
                 if (name.StartsWith("addon/") && !name.Contains("runmode.node.js") && entry.Name.EndsWith(".js"))
                 {
                     var stream = entry.Open();
-                    stringBuilder.AppendLine(MakeSriptTag(stream));
+                    stringBuilder.AppendLine(MakeScriptTag(stream));
                 }
 
             }

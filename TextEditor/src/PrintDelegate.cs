@@ -108,8 +108,7 @@ namespace TextEditor
          {
              return await Task.Run(() =>
              {
-                 var tcs1 = new TaskCompletionSource<string>();
-                 var task1 = tcs1.Task;
+                 var tcs = new TaskCompletionSource<string>();
                  var bytes = Convert.FromBase64String(base64);
                  var lines = Regex.Split(Encoding.UTF8.GetString(bytes, 0, bytes.Length), "(\r\n|\n)");
 
@@ -151,9 +150,9 @@ namespace TextEditor
                  Device.BeginInvokeOnMainThread(() =>
                  {
                      _webView.Source = HTMLDocument;
-                    tcs1.SetResult("ok");
+                    tcs.SetResult("ok");
                 });
-                 return task1.Result;
+                 return tcs.Task.Result;
                 
              });
 

@@ -73,12 +73,12 @@ namespace TextEditor
 						if (existResult == ExistenceCheckResult.FileExists) {
 							var dictionaryFile = await folder.CreateFileAsync (dictionaryname, CreationCollisionOption.OpenIfExists);
 							var affixFile = await folder.CreateFileAsync (affixname, CreationCollisionOption.OpenIfExists);
-							var dictionaryOpenstream = await dictionaryFile.OpenAsync (FileAccess.Read);
-							var affixOpenStrem = await affixFile.OpenAsync (FileAccess.Read);
-							WordList = WordList.CreateFromStreams (dictionaryOpenstream, affixOpenStrem);
-							dictionaryOpenstream.Dispose ();
-							affixOpenStrem.Dispose ();
-							dictionaryOpenstream = null;
+							var dictionaryStream = await dictionaryFile.OpenAsync (FileAccess.Read);
+							var affixStream = await affixFile.OpenAsync (FileAccess.Read);
+							WordList = WordList.CreateFromStreams (dictionaryStream, affixStream);
+							dictionaryStream.Dispose ();
+							affixStream.Dispose ();
+							dictionaryStream = null;
 							dictionaryFile = null;
 							affixFile = null;
 						} else

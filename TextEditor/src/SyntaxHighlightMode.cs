@@ -44,8 +44,7 @@ namespace TextEditor
         {
             var valueName = GetProperString(value);
             // For yaml_frontmatter this gives {"name" : "yaml-frontmatter" }.
-            var mime = "{\"name\" : \"" + valueName + "\" }";
-            return mime;
+            return "{\"name\" : \"" + valueName + "\" }";
         }
 
         public static SyntaxHighlightMode ConvertToMode(string value)

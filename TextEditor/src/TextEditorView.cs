@@ -191,7 +191,7 @@ namespace TextEditor {
 		public void Print() {
 			OnPrintInvoked(null);
 		}
-		public bool IsIinitialized { private set; get; } = false;
+		public bool IsInitialized { private set; get; } = false;
 		public event EventHandler Completed;
 		public event EventHandler TextChanged;
 
@@ -228,7 +228,7 @@ namespace TextEditor {
 			_model = _container.Resolve<TextEditorModel>();
 			_model.TextChanged += OnModelTextChanged;
 			_model.TextSelectionChanged += OnTextSelectionChangedAsync;
-			_cutCommand = new Command(OnCutInvoked); ;
+			_cutCommand = new Command(OnCutInvoked);
 			_copyCommand = new Command(OnCopyInvoked);
 			_pasteCommand = new Command(OnPasteInvoked);
 			_redoCommand = new Command(OnRedoInvoked);
@@ -243,7 +243,7 @@ namespace TextEditor {
 			// All flags are proportional, so the bounds (1, 0, 1, 1) make the editor fill the
 			// whole layout.
 			AbsoluteLayout.SetLayoutBounds(CodeMirror, new Rectangle(1, 0, 1, 1));
-			AbsoluteLayout.SetLayoutFlags(CodeMirror, (AbsoluteLayoutFlags)~0);
+			AbsoluteLayout.SetLayoutFlags(CodeMirror, AbsoluteLayoutFlags.All);
 			layout.Children.Add(CodeMirror);
 			PrintContainer = new PrintContainer();
 			PrintContainer.BackgroundColor = Color.AliceBlue;
@@ -261,7 +261,7 @@ namespace TextEditor {
 
 				CodeMirror.Unfocused += OnUnfocused;
 				CodeMirror.Focused += OnFocused;
-				if(Device.RuntimePlatform == "Android") {
+				if(Device.RuntimePlatform == Device.Android) {
 					CallDelegate("setEnabled", IsEnabled);
 					CallDelegate("setFocus");
 				}
@@ -405,12 +405,12 @@ namespace TextEditor {
 		private async void OnContentLoadedAsync(object sender, EventArgs e) {
 			// Callbacks are set up only on the first load. Later loads still push text, font and
 			// theme, because a reloaded page starts empty.
-			if(!IsIinitialized) {
+			if(!IsInitialized) {
 				CodeMirror.SetupCallbacks();
 			}
 			// This must be set before the Update calls below, since each one returns early while
 			// it is false.
-			IsIinitialized = true;
+			IsInitialized = true;
 			UpdateText(Text);
 			UpdateFont(Font);
 			UpdateTheme(Theme);
@@ -429,9 +429,8 @@ namespace TextEditor {
 		/// returns. Unlike CallDelegate, a caller can await the result.
 		/// </summary>
 		Task<string> CallDelegateAsync(string function, params object[] args) {
-			var tcs1 = new TaskCompletionSource<string>();
+			var tcs = new TaskCompletionSource<string>();
 
-			var task = tcs1.Task;
 			Device.BeginInvokeOnMainThread(async () => {
 
 				var parameters = JsonConvert.SerializeObject(args);
@@ -443,9 +442,9 @@ namespace TextEditor {
 				parameters = parameters.Remove(parameters.Length - 1);
 				string javascript = $"cmDelegate.{function}({parameters});";
 				string result = await CodeMirror.InjectJavascriptAsync(javascript);
-				tcs1.SetResult(result);
+				tcs.SetResult(result);
 			});
-			return task;
+			return tcs.Task;
 
 		}
 		void CallDelegate(string function, params object[] args) {
@@ -463,7 +462,7 @@ namespace TextEditor {
 			);
 		}
 		void UpdateText(string text) {
-			if(!IsIinitialized) {
+			if(!IsInitialized) {
 				return;
 			}
 			// Null becomes "", so setText always receives a string.
@@ -473,14 +472,14 @@ namespace TextEditor {
 			CallDelegate("setText", text);
 		}
 		void UpdateFont(Font font) {
-			if(!IsIinitialized) {
+			if(!IsInitialized) {
 				return;
 			}
 
 			CallDelegate("setFont", font);
 		}
 		void UpdateTheme(Themes theme) {
-			if(!IsIinitialized) {
+			if(!IsInitialized) {
 				return;
 			}
 			CallDelegate("setTheme", theme.GetCodeMirrorString());
@@ -491,7 +490,7 @@ namespace TextEditor {
 		/// </summary>
 		async void ChangeSpellCheckerLanguageAsync(string newLanguage) {
 			_container.Resolve<SpellChecker>().ChangeLanguage(newLanguage);
-			if(IsIinitialized) {
+			if(IsInitialized) {
 				await Task.Delay(500);
 				CallDelegate("invalidate", "");
 			}
@@ -499,9 +498,9 @@ namespace TextEditor {
 		void OnUnfocused(object sender, FocusEventArgs e) {
 			// The handler is copied to a local first, so it cannot become null between the check
 			// and the call.
-			var t = Completed;
-			if(t != null) {
-				t(this, EventArgs.Empty);
+			var handler = Completed;
+			if(handler != null) {
+				handler(this, EventArgs.Empty);
 			}
 		}
 		void ShowAlert(string message) {
@@ -545,13 +544,13 @@ namespace TextEditor {
 			if(!bindable._ignoreTextChanges) {
 				bindable.UpdateText(newValue);
 			}
-			var t = bindable.TextChanged;
-			if(t != null) {
-				t(bindable, EventArgs.Empty);
+			var handler = bindable.TextChanged;
+			if(handler != null) {
+				handler(bindable, EventArgs.Empty);
 			}
-			var c = bindable.TextChangedCommand;
-			if(c != null) {
-				c.Execute(newValue);
+			var command = bindable.TextChangedCommand;
+			if(command != null) {
+				command.Execute(newValue);
 			}
 		}
 		static void OnLanguageChanged(TextEditorView bindable, string oldValue, string newValue) {

@@ -28,7 +28,7 @@ namespace TextEditor2
 		/// The default value creator supplies the platform default Editor size, which replaces the
 		/// -1 default.
 		/// </summary>
-		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(TextEditorView), (double)-1, BindingMode.TwoWay, null, OnFontSizeChanged, null, null, FontSizeDefaultValueCreator);
+		public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(TextEditorView), -1.0, BindingMode.TwoWay, null, OnFontSizeChanged, null, null, FontSizeDefaultValueCreator);
 		public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(TextEditorView), FontAttributes.None, BindingMode.OneWay, null, OnFontAttributesChanged, null, null, null);
 		public static readonly BindableProperty ThemeProperty = BindableProperty.Create("Theme", typeof(Themes), typeof(TextEditorView), Themes.Theme_Default, BindingMode.TwoWay, null, (bindable, oldValue, newValue) => OnThemeChanged((TextEditorView)bindable, (Themes)oldValue, (Themes)newValue), null, null, null);
 		public static readonly BindableProperty TextChangedCommandProperty = BindableProperty.Create("TextChangedCommand", typeof(ICommand), typeof(TextEditorView), null, BindingMode.OneWay, null, null, null, null, null);
@@ -155,7 +155,7 @@ namespace TextEditor2
 		private EditorView CodeMirror;
 		private PrintContainer PrintContainer;
 		
-		public bool IsIinitialized { get; private set; } = false;
+		public bool IsInitialized { get; private set; } = false;
 		private bool _initialized = false;
 
 		private TinyIoCContainer _container;
@@ -177,7 +177,7 @@ namespace TextEditor2
 
 		public TextEditorView()
 		{
-			IsIinitialized = false;
+			IsInitialized = false;
 			_ignoreTextChanges = false;
 
 			// Singletons registered in this child container belong to this view instance only, so
@@ -335,14 +335,12 @@ namespace TextEditor2
 
 		public async Task<string> GetRangeAsync(int startline, int startColumn, int endline, int endColumn)
 		{
-			var ret = await CallDelegateAsync("getRange", new object[] { startline, startColumn, endline, endColumn });
-			return ret;
+			return await CallDelegateAsync("getRange", new object[] { startline, startColumn, endline, endColumn });
 		}
 
 		public async Task<string> GetRangeAsync(Selection selection)
 		{
-			var ret = await CallDelegateAsync("getRange", new object[] { selection.Start.Line, selection.Start.Column, selection.End.Line, selection.End.Column });
-			return ret;
+			return await CallDelegateAsync("getRange", new object[] { selection.Start.Line, selection.Start.Column, selection.End.Line, selection.End.Column });
 		}
 
 		public void ReplaceRange(string replacement, int startline, int startColumn, int endline, int endColumn)
@@ -352,28 +350,25 @@ namespace TextEditor2
 
 		public async Task<string> GetLineAsync(int n)
 		{
-			var ret = await CallDelegateAsync("getRange", new object[] { n, 0, n, int.MaxValue });
-			return ret;
+			return await CallDelegateAsync("getRange", new object[] { n, 0, n, int.MaxValue });
 		}
 
 		public async Task<string> FirstLineAsync()
 		{
-			var ret = await CallDelegateAsync("getFirstLine");
-			return ret;
+			return await CallDelegateAsync("getFirstLine");
 		}
 
 		public async Task<string> LastLineAsync()
 		{
-			var ret = await CallDelegateAsync("getLastLine");
-			return ret;
+			return await CallDelegateAsync("getLastLine");
 		}
 
 		public async Task<int> LineCountAsync()
 		{
-			var s = await CallDelegateAsync("getLineCount");
-			int i;
-			if (int.TryParse(s, out i))
-				return i;
+			var result = await CallDelegateAsync("getLineCount");
+			int count;
+			if (int.TryParse(result, out count))
+				return count;
 			return -1;
 		}
 
@@ -386,11 +381,11 @@ namespace TextEditor2
 			// Content-loaded can be raised more than once. Callbacks are hooked only the first
 			// time, but text, font and theme are pushed again on every load, because the Update
 			// methods ignore changes made before the first load.
-			if (IsIinitialized == false)
+			if (IsInitialized == false)
 			{
 				CodeMirror.SetupCallbacks();
 			}
-			IsIinitialized = true;
+			IsInitialized = true;
 
 			UpdateText(this.Text);
 			UpdateFont(this.Font);
@@ -470,8 +465,7 @@ namespace TextEditor2
 
 		public async Task<string> GetSelectionAsync()
 		{
-			var ret = await CallDelegateAsync("getSelection");
-			return ret;
+			return await CallDelegateAsync("getSelection");
 		}
 
 		public void ReplaceSelection(string replacement)
@@ -495,9 +489,8 @@ namespace TextEditor2
 		/// </summary>
 		private Task<string> CallDelegateAsync(string function, params object[] args)
 		{
-			var tcs1 = new TaskCompletionSource<string>();
+			var tcs = new TaskCompletionSource<string>();
 
-			Task<string> t = tcs1.Task;
 			Device.BeginInvokeOnMainThread(async () =>
 			{
 				string methodParams = JsonConvert.SerializeObject(args);
@@ -508,15 +501,15 @@ namespace TextEditor2
 
 				string call = String.Format(@"cmDelegate.{0}({1});", function, methodParams);
 				var result = await CodeMirror.InjectJavascriptAsync(call);
-				tcs1.SetResult(result);
+				tcs.SetResult(result);
 			});
 
-			return t;
+			return tcs.Task;
 		}
 
 		/// <summary>
 		/// This is the same call shape as CallDelegateAsync, but fire-and-forget. It is not gated
-		/// on IsIinitialized, so only the Update methods skip calls made before the page has
+		/// on IsInitialized, so only the Update methods skip calls made before the page has
 		/// loaded.
 		/// </summary>
 		private void CallDelegate(string function, params object[] args)
@@ -530,14 +523,14 @@ namespace TextEditor2
 				methodParams = methodParams.Remove(methodParams.Length - 1);
 
 				string call = String.Format(@"cmDelegate.{0}({1});", function, methodParams);
-				var result = await CodeMirror.InjectJavascriptAsync(call);
+				await CodeMirror.InjectJavascriptAsync(call);
 			});
 
 		}
 
 		private void UpdateText(string text)
 		{
-			if (!IsIinitialized)
+			if (!IsInitialized)
 				return;
 
 			// A null Text would otherwise be serialized as JSON null, so the script always
@@ -550,7 +543,7 @@ namespace TextEditor2
 
 		private void UpdateFont(Font font)
 		{
-			if (!IsIinitialized)
+			if (!IsInitialized)
 				return;
 
 			CallDelegate("setFont", font);
@@ -558,7 +551,7 @@ namespace TextEditor2
 
 		private void UpdateTheme(Themes theme)
 		{
-			if (!IsIinitialized)
+			if (!IsInitialized)
 				return;
 
 			CallDelegate("setTheme", ThemesUtils.GetCodeMirrorString(theme));
@@ -570,7 +563,7 @@ namespace TextEditor2
 			// only told to recheck once it exists.
 			_container.Resolve<SpellChecker>().ChangeLanguage(newLanguage);
 
-			if (IsIinitialized)
+			if (IsInitialized)
 			{
 				//Changing language continues on for sometime on thread
 				//let it complete before we update codemirror
