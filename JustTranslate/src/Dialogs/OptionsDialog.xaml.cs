@@ -17,7 +17,7 @@ namespace JustTranslate.Dialogs
 
             // On macOS the minimum width is raised from the XAML value of 280 to 720, still under
             // the 760 maximum.
-            if(Device.RuntimePlatform == "macOS")
+            if(Device.RuntimePlatform == Device.macOS)
             {
                 MinimumWidthRequest = 720;
             }

@@ -55,7 +55,6 @@ namespace JustTranslate.Translation
         private void ReadDomains()
         {
             var assy = typeof(TranslationDomains).GetTypeInfo().Assembly;
-            var foo = assy.GetManifestResourceNames();
             // Each line of the embedded resource becomes one address, and empty lines are kept as
             // entries.
             var stream = assy.GetManifestResourceStream("JustTranslate.Assets.Domains.txt");

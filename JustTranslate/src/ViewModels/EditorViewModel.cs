@@ -81,7 +81,7 @@ namespace JustTranslate.ViewModels
             var runtimePlatform = Device.RuntimePlatform;
             // This flag is computed but never read, so it does not change behaviour on any
             // platform.
-            bool buscarTraducciones = runtimePlatform == "WPF";
+            bool buscarTraducciones = runtimePlatform == Device.WPF;
         }
 
         public TextEditor.Themes Theme

@@ -650,15 +650,15 @@ namespace JustTranslate.ViewModels
             // Each step adds or removes 0.25. Zooming out stops at 0.25, the smallest zoom the
             // options offer, so the font size never reaches 0.
             _zoomFactor += 0.25;
-            SourceModel.FontSize = (double)(_zoomFactor * _fontSize);
-            TargetModel.FontSize = (double)(_zoomFactor * _fontSize);
+            SourceModel.FontSize = _zoomFactor * _fontSize;
+            TargetModel.FontSize = _zoomFactor * _fontSize;
         }
 
         public void ZoomOut()
         {
             _zoomFactor = Math.Max(0.25, _zoomFactor - 0.25);
-            SourceModel.FontSize = (double)(_zoomFactor * _fontSize);
-            TargetModel.FontSize = (double)(_zoomFactor * _fontSize);
+            SourceModel.FontSize = _zoomFactor * _fontSize;
+            TargetModel.FontSize = _zoomFactor * _fontSize;
         }
 
     }

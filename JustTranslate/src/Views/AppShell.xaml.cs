@@ -55,7 +55,7 @@ namespace JustTranslate.Views
             // On macOS the menu pane is hidden and given zero width. Every other platform shows
             // it.
             Master = this.GetPageFromCache<AppShellMasterViewModel>() as Page;
-            if(Device.RuntimePlatform == "macOS")
+            if(Device.RuntimePlatform == Device.macOS)
             {
                 Master.IsVisible = false;
                 Master.WidthRequest = 0;
@@ -134,7 +134,7 @@ namespace JustTranslate.Views
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 Xamarin.Forms.PlatformConfiguration.WindowsSpecific.Page.SetToolbarPlacement(this.On<Xamarin.Forms.PlatformConfiguration.Windows>(), Xamarin.Forms.PlatformConfiguration.WindowsSpecific.ToolbarPlacement.Top);
             }
@@ -156,8 +156,8 @@ namespace JustTranslate.Views
             ForceLayout();
 
             // reinvoke page appearing, because this operation is async...
-            if (Detail.BindingContext is IPageVisibilityChange page1)
-                page1.OnAppearing();
+            if (Detail.BindingContext is IPageVisibilityChange pageModel)
+                pageModel.OnAppearing();
 
 
             // Shows the detail that the constructor made transparent, now that layout and style
@@ -301,8 +301,8 @@ namespace JustTranslate.Views
         /// <param name="isLight">When set to <c>true</c> is light.</param>
         public async void LoadStyleSheetAsync(bool isLight = true)
         {
-            var ssm = new StyleSheetManager();
-            StyleSheet ss = null;
+            var manager = new StyleSheetManager();
+            StyleSheet styleSheet = null;
 
             // Phones narrower than 400 device-independent units get the small style sheet. If that
             // is not found, or display info is empty, the normal mobile sheet is used instead.
@@ -312,26 +312,26 @@ namespace JustTranslate.Views
                 if(!displayInfo.IsEmpty && displayInfo.DIPWidth < 400)
                 {
                     if (isLight)
-                        ss = await ssm.GetStyleSheetByNameAsync("Styles/lightstyle_mobile_small.css");
+                        styleSheet = await manager.GetStyleSheetByNameAsync("Styles/lightstyle_mobile_small.css");
                     else
-                        ss = await ssm.GetStyleSheetByNameAsync("Styles/darkstyle_mobile_small.css");
+                        styleSheet = await manager.GetStyleSheetByNameAsync("Styles/darkstyle_mobile_small.css");
                 }
 
-                if (ss == null)
+                if (styleSheet == null)
                 {
                     if (isLight)
-                        ss = await ssm.GetStyleSheetByNameAsync("Styles/lightstyle_mobile.css");
+                        styleSheet = await manager.GetStyleSheetByNameAsync("Styles/lightstyle_mobile.css");
                     else
-                        ss = await ssm.GetStyleSheetByNameAsync("Styles/darkstyle_mobile.css");
+                        styleSheet = await manager.GetStyleSheetByNameAsync("Styles/darkstyle_mobile.css");
                 }
                
             }
             else
             {
                 if(isLight)
-                    ss = await ssm.GetStyleSheetByNameAsync("Styles/lightstyle.css");
+                    styleSheet = await manager.GetStyleSheetByNameAsync("Styles/lightstyle.css");
                 else
-                    ss = await ssm.GetStyleSheetByNameAsync("Styles/darkstyle.css");
+                    styleSheet = await manager.GetStyleSheetByNameAsync("Styles/darkstyle.css");
             }
 
             // Each pane gets a new dictionary that merges its old resources and then the sheet.
@@ -339,17 +339,17 @@ namespace JustTranslate.Views
             var resources = new ResourceDictionary();
             resources.Add(this.Resources);
             this.Resources = resources;
-            Resources.Add(ss);
+            Resources.Add(styleSheet);
 
             resources = new ResourceDictionary();
             resources.Add(Detail.Resources);
             Detail.Resources = resources;
-            Detail.Resources.Add(ss);
+            Detail.Resources.Add(styleSheet);
 
             resources = new ResourceDictionary();
             resources.Add(Master.Resources);
             Master.Resources = resources;
-            Master.Resources.Add(ss);
+            Master.Resources.Add(styleSheet);
         }
 
         #region IRegisterController
@@ -369,7 +369,7 @@ namespace JustTranslate.Views
 
         public IHelpDelegate GetHelpDelegate()
         {
-            return this.BindingContext as IHelpDelegate; ;
+            return this.BindingContext as IHelpDelegate;
         }
 
         #endregion
