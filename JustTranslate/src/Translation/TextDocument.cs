@@ -6,9 +6,9 @@ namespace JustTranslate.Translation
 {
     public class TextDocument : List<TextParagraph>
     {
-        static void AddSection(TextDocument m_sourceList, string text)
+        static void AddSection(TextDocument doc, string text)
         {
-            m_sourceList.Add(new TextParagraph(text));
+            doc.Add(new TextParagraph(text));
         }
 
         public static TextDocument createText(string input)

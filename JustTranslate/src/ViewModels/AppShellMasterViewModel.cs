@@ -158,7 +158,7 @@ namespace JustTranslate.ViewModels
 			// links on this page all open new windows so the UWP loading animation stays
 			// So we only show this menu item if the platform is WPF
 
-			if (Device.RuntimePlatform == "WPF")
+			if (Device.RuntimePlatform == Device.WPF)
 			{
 				// Quit calls Application.Current.Quit, which is offered only when the runtime
 				// platform string is exactly "WPF".

@@ -20,32 +20,32 @@ namespace JustTranslate.ViewModels
 
         public AppShellModel()
         {
-            string imageExtension = "";
+            string imageFolder = "";
             if (Device.RuntimePlatform != Device.Android)
             {
-                imageExtension = "Assets/UI/";
+                imageFolder = "Assets/UI/";
             }
 
-            var tbi = new List<ToolbarItem>();
+            var toolbarItems = new List<ToolbarItem>();
             bool isLight = Preferences.Current.IsLightTheme;
-            tbi.Add(new LightDarkToggleItem
+            toolbarItems.Add(new LightDarkToggleItem
             {
                 Text = "Style",
                 IsOn = !isLight,
                 IsLightMode = isLight,
 
-                OnLightIcon = imageExtension + "sun_light.png",
-                OnDarkIcon = imageExtension + "sun_dark.png",
-                OffLightIcon = imageExtension + "moon_light.png",
-                OffDarkIcon = imageExtension + "moon_dark.png",
+                OnLightIcon = imageFolder + "sun_light.png",
+                OnDarkIcon = imageFolder + "sun_dark.png",
+                OffLightIcon = imageFolder + "moon_light.png",
+                OffDarkIcon = imageFolder + "moon_dark.png",
                 Command = new BaseCommand((sender) => { this.OnStyleChanged((LightDarkToggleItem)sender); })
             });
-            tbi.Add(new LightDarkToolbarItem
+            toolbarItems.Add(new LightDarkToolbarItem
             {
                 Text = "Options",
                 IsLightMode = isLight,
-                LightIcon = imageExtension + "gear_light.png",
-                DarkIcon = imageExtension + "gear_dark.png",
+                LightIcon = imageFolder + "gear_light.png",
+                DarkIcon = imageFolder + "gear_dark.png",
                 Command = new BaseCommand((para) => { AppShell.Current.GetAppMenuDelegate().ShowPreferencesAsync(); })
             });
 #if !__UWP__
@@ -54,16 +54,16 @@ namespace JustTranslate.ViewModels
                 var windowInterface = DependencyService.Get<IWindowSupport>();
                 if (windowInterface != null)
                 {
-                    tbi.Add(new LightDarkToggleItem
+                    toolbarItems.Add(new LightDarkToggleItem
                     {
                         Text = "Fullscreen",
                         IsOn = windowInterface.IsFullScreen(),
                         IsLightMode = isLight,
 
-                        OnLightIcon = imageExtension + "minimize_light.png",
-                        OnDarkIcon = imageExtension + "minimize_dark.png",
-                        OffLightIcon = imageExtension + "maximize_light.png",
-                        OffDarkIcon = imageExtension + "maximize_dark.png",
+                        OnLightIcon = imageFolder + "minimize_light.png",
+                        OnDarkIcon = imageFolder + "minimize_dark.png",
+                        OffLightIcon = imageFolder + "maximize_light.png",
+                        OffDarkIcon = imageFolder + "maximize_dark.png",
                         Command = new BaseCommand((sender) =>
                         {
                             if (windowInterface.IsFullScreen())
@@ -88,7 +88,7 @@ namespace JustTranslate.ViewModels
                 }
             }
 #endif
-            ToolbarItems = tbi;
+            ToolbarItems = toolbarItems;
         }
         void OnStyleChanged(LightDarkToggleItem sender)
         {
@@ -142,12 +142,12 @@ namespace JustTranslate.ViewModels
         public async void ShowFirstSteps()
         {
             FirstStepsDialog dialog = new FirstStepsDialog();
-            var result = await dialog.OpenAsync();
+            await dialog.OpenAsync();
         }
         public async void ShowHelp()
         {
             HelpDialog dialog = new HelpDialog();
-            var result = await dialog.OpenAsync();
+            await dialog.OpenAsync();
         }
 
         public void ShowSupportPage()
@@ -179,7 +179,7 @@ namespace JustTranslate.ViewModels
         public async void ShowAboutDialogAsync()
         {
             AboutDialog dialog = new AboutDialog(Application.Current.MainPage);
-            var result = await dialog.OpenAsync();
+            await dialog.OpenAsync();
         }
     }
 }

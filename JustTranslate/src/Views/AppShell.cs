@@ -53,7 +53,7 @@ namespace JustTranslate.Views
             Master = this.GetPageFromCache<AppShellMasterViewModel>() as Page;
             // On macOS the side menu is hidden and given zero width, so only the detail page takes
             // up the window.
-            if (Device.RuntimePlatform == "macOS")
+            if (Device.RuntimePlatform == Device.macOS)
             {
                 Master.IsVisible = false;
                 Master.WidthRequest = 0;
@@ -125,7 +125,7 @@ namespace JustTranslate.Views
         {
             base.OnAppearing();
 
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 Xamarin.Forms.PlatformConfiguration.WindowsSpecific.Page.SetToolbarPlacement(
                     this.On<Xamarin.Forms.PlatformConfiguration.Windows>(),
@@ -279,7 +279,7 @@ namespace JustTranslate.Views
             if (newPage != null && Detail != newPage)
             {
                 Detail = newPage;
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     // On Android there is a 100 ms pause after swapping Detail and before the menu
                     // is closed.
